@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Net.Sockets;
+using System.Net;
+
+namespace FenteVia.Tools
+{
+    /// <summary>
+    /// Blocking TCP helpers; GetRecvData and SendGBKData work on the static socket field, which the
+    /// caller must set first.
+    /// </summary>
+    class SocketUtil
+    {
+        public static Socket socket;
+        public static Socket CreateTcpConn(string TcpAddress, string TcpPort)
+        {
+
+            try
+            {
+              
+                // A host name is resolved through DNS and its first address is used, even though
+                // the socket is IPv4-only.
+                bool flag = IPAddress.TryParse(TcpAddress, out IPAddress ipAddress);
+                if (!flag)
+                {
+                    IPHostEntry ipHE = Dns.GetHostEntry(TcpAddress);
+                    IPAddress[] aipAddress = ipHE.AddressList;
+                    ipAddress = aipAddress[0];
+                }
+                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                int useridint = int.Parse(TcpPort.ToString().Trim());
+                // Reads wait at most 60 s before they throw.
+                socket.ReceiveTimeout = 60000;
+                socket.Connect(new IPEndPoint(ipAddress, useridint));
+    
+                return socket;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("连接失败：{0}", ex);
+                return null;
+            }
+        }
+
+
+        /// <summary>
+        /// Sends UTF-8 and decodes the reply as GBK. It loops until the peer closes the connection,
+        /// so it only returns when the server disconnects or the receive timeout throws.
+        /// </summary>
+        public static string GetRecvData(string sSend)
+        {
+            byte[] SendData = Encoding.UTF8.GetBytes(sSend);
+
+            int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
+
+            byte[] AcceptMsgBytes = new byte[1024];
+            int nDataSize = 1;
+            string strRet = "";
+            while (nDataSize > 0)
+            {
+                nDataSize = socket.Receive(AcceptMsgBytes, AcceptMsgBytes.Length, SocketFlags.None);
+                strRet += Encoding.GetEncoding("GBK").GetString(AcceptMsgBytes, 0, nDataSize);
+            }
+
+            return strRet;
+        }
+
+        public static Socket CreateTcpConn(string TcpAddress, string TcpPort, string sTimeout)
+        {
+
+            try
+            {
+
+                bool flag = IPAddress.TryParse(TcpAddress, out IPAddress ipAddress);
+                if (!flag)
+                {
+                    IPHostEntry ipHE = Dns.GetHostEntry(TcpAddress);
+                    IPAddress[] aipAddress = ipHE.AddressList;
+                    ipAddress = aipAddress[0];
+                }
+                // sTimeout is in seconds; for example, "30" gives a receive timeout of 30000 ms.
+                int iTi = int.Parse(sTimeout) * 1000;
+                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                int useridint = int.Parse(TcpPort.ToString().Trim());
+                socket.ReceiveTimeout = iTi;
+                socket.SendTimeout = 30*1000;  
+                socket.Connect(new IPEndPoint(ipAddress, useridint));
+
+                return socket;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("连接失败：{0}", ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads until CommonTools.judgeRecvEnd reports a complete message. A socket error returns
+        /// "socketError", any other error returns "", and the socket is always closed afterwards.
+        /// </summary>
+        public static string SendGBKData(string sSend)
+        {
+            byte[] SendData = Encoding.GetEncoding("GBK").GetBytes(sSend);
+
+            int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
+
+            RecvBuffer buffer = new RecvBuffer();
+
+            byte[] AcceptMsgBytes = new byte[1024];
+            int nDataSize = 1;
+            string strRet = "";
+
+            try
+            {
+                while (nDataSize > 0)
+                {
+                    nDataSize = socket.Receive(AcceptMsgBytes, AcceptMsgBytes.Length, SocketFlags.None);
+                    buffer.Append(AcceptMsgBytes, nDataSize);
+                    if (CommonTools.judgeRecvEnd(buffer))
+                    {
+                        strRet = Encoding.GetEncoding("GBK").GetString(buffer.Buffer, 0, buffer.DataSize);
+                        break;
+                    }
+
+                }
+            }
+            catch (SocketException ex)
+            {
+                CommonTools.WriteErrorLog("socketError："+ex.ToString());
+                strRet = "socketError";
+            }
+            catch (Exception ex)
+            {
+                CommonTools.WriteErrorLog("other error："+ex.ToString());
+                strRet = "";
+            }
+            finally
+            {
+                socket.Close();
+                socket.Dispose();
+            }
+            
+            return strRet;
+        }
+
+      
+    }
+}
