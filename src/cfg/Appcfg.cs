@@ -1,4 +1,3 @@
-using FenteVia.tool;
 using System.Collections.Generic;
 using System.Windows;
 
