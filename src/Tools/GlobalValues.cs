@@ -90,6 +90,7 @@ namespace FenteVia.Tools
         public static bool isGlobleHotKey;
         public static bool isShowMain;
         public static bool isShowMerna;
+        public static bool isAutoNumMode;
         public static bool isHtFlag;
         public static string spyMode;
         public static string spyManualX;
