@@ -2,10 +2,12 @@ namespace IWshRuntimeLibrary
 {
 
     /// <summary>
-    /// Late-bound declaration of the Windows Script Host shortcut interface. The GUID and DispIds
-    /// must match the COM type exactly, or calls go to the wrong members.
+    /// Late-bound declaration of the Windows Script Host shortcut interface: as an IDispatch
+    /// interface every call goes through Invoke by its DispId, not by vtable slot, so only the
+    /// members used need declaring. The GUID and DispIds must match the COM type exactly.
     /// </summary>
     [System.Runtime.InteropServices.ComImport]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Reflection.DefaultMember("FullName")]
     [System.Runtime.InteropServices.Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
     public interface IWshShortcut
