@@ -268,10 +268,6 @@ namespace FenteVia
 
         private void cbQdbs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (tbMerNo == null)
-            {
-                return;
-            }
             if (cbQdbs.SelectedIndex == 1)
             {
                 tbMerNo.Text = GlobalValues.MerNoDp;
