@@ -4,7 +4,8 @@
  * assemblies. It is not part of the program that ships for Windows.
  *
  *   GetPrivateProfileString  ini reading: section and key ignore case, values are trimmed,
- *                            a missing file, section or key gives the default.
+ *                            a missing file, section or key gives the default; backslashes
+ *                            in the Windows-style file path are read as slashes.
  *   LoadLibrary, GetProcAddress, FreeLibrary  over dlopen, dlsym and dlclose; a bare file name
  *                            is looked up first in the folder this library was loaded from, as
  *                            Windows looks in the program's folder.
@@ -47,7 +48,15 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     char line[4096];
     int in_section = 0;
     char defbuf[4096];
-    FILE *f = fopen(file, "r");
+    char path[4096];
+    char *p;
+    FILE *f;
+
+    snprintf(path, sizeof(path), "%s", file ? file : "");
+    for (p = path; *p; p++)
+        if (*p == '\\')
+            *p = '/';
+    f = fopen(path, "r");
 
     if (f != NULL)
     {
