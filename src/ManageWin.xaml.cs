@@ -164,7 +164,7 @@ namespace FenteVia
         }
 
         /// <summary>
-        /// 订单查询、撤销、退款：输入订单号（收款时的系统订单号）找到原订单，
+        /// 订单查询、撤销、退款：输入订单号（小票上的系统流水，或本机流水号）找到原收款订单，
         /// POS 订单走 POS 交易；退款再输入金额（元），默认全额，改小即部分退款
         /// </summary>
         private void processOrder(string sAction)
@@ -174,17 +174,13 @@ namespace FenteVia
             {
                 return;
             }
-            MainTrans mainTrans;
-            try
+            //先按本机流水号找，再按小票上的系统流水（平台订单号）找
+            MainTrans mainTrans = DBManage.GetOrigMainTransInfo("0", sSysNo, "", "1");
+            if (mainTrans.sysNo == null)
             {
-                mainTrans = DBManage.GetOrigMainTransInfo("0", sSysNo, "", "1");
+                mainTrans = DBManage.GetOrigMainTransInfo("1", "", sSysNo, "1");
             }
-            catch (Exception ex)
-            {
-                ShowHtMessage("查询订单失败[ " + ex.Message + " ]");
-                return;
-            }
-            if (mainTrans == null || mainTrans.sysNo == null || "".Equals(mainTrans.sysNo))
+            if (mainTrans.sysNo == null)
             {
                 ShowHtMessage("没有找到订单 " + sSysNo);
                 return;
