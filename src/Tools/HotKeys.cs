@@ -38,14 +38,10 @@ namespace FenteVia.Tools
 
         /// <summary>
         /// 打开收银窗口（模态）。窗口在收款时会先隐藏、收款完才关闭，隐藏即令 ShowDialog 提前返回，
-        /// 所以 payWin/paywinIsOpen 在窗口真正关闭时才清除。已有收银窗口时不再打开
+        /// 所以 payWin/paywinIsOpen 在窗口真正关闭时才清除
         /// </summary>
         public static void openPayWin(string sBarCode, string sAmount)
         {
-            if (GlobalValues.paywinIsOpen)
-            {
-                return;
-            }
             //开启截屏识别且没有金额时，识别屏幕上的金额
             if (GlobalValues.isScreenCapture && "".Equals(sAmount))
             {
