@@ -75,7 +75,8 @@ namespace FenteVia.Tests
             GlobalValues.TermNo = PaymentServerFixture.TermNo;
             GlobalValues.RandomCode = PaymentServerFixture.RandomCode;
             GlobalValues.TermKey = "";
-            GlobalValues.isOpenDanPin = false;
+            //MainWin.Init 按 cfg.json 的 OpenDanpin（出厂为"1"）设置
+            GlobalValues.isOpenDanPin = true;
             trans = new TransAction();
         }
 
