@@ -186,6 +186,12 @@ namespace FenteVia
                 return;
             }
             bool bPos = mainTrans.appNameId != null && !"".Equals(mainTrans.appNameId);
+            //扫码订单按银行标识判断是否支持撤销
+            if ("cxdd".Equals(sAction) && !bPos && !CommonTools.isHadVoid())
+            {
+                ShowHtMessage("该商户不支持撤销");
+                return;
+            }
 
             //退款金额（分），null 为全额
             string sRefundAmt = null;
