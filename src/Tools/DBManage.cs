@@ -596,7 +596,7 @@ namespace FenteVia.Tools
             row["paymenttype"] = mt.paymentType;
             row["backorderno"] = mt.backOrderNo;
             row["senddate"] = sDateTime;
-            row["updatetime"] = DtFormat(sDateTime);
+            row["updatetime"] = CommonTools.addSplitToDt2(sDateTime);
             row["backcode"] = "";
             return row;
         }
@@ -637,16 +637,6 @@ namespace FenteVia.Tools
             if (sYuan == null || !decimal.TryParse(sYuan.Replace("-", ""), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out d))
                 return 0;
             return (int)Math.Round(d * 100);
-        }
-
-        /// <summary>
-        /// yyyyMMddHHmmss 转 yyyy-MM-dd HH:mm:ss
-        /// </summary>
-        private static string DtFormat(string sDt)
-        {
-            if (sDt == null || sDt.Length < 14)
-                return sDt;
-            return sDt.Substring(0, 4) + "-" + sDt.Substring(4, 2) + "-" + sDt.Substring(6, 2) + " " + sDt.Substring(8, 2) + ":" + sDt.Substring(10, 2) + ":" + sDt.Substring(12, 2);
         }
 
         private static bool IsFinalCode(string sCode)
@@ -1051,7 +1041,7 @@ namespace FenteVia.Tools
                     row["refundamount"] = r[1].ToString();
                     row["settlementamount"] = (p[1] - r[1]).ToString();
                     row["totalnum"] = (p[0] + r[0]).ToString();
-                    row["totalamt"] = FenToYuan(p[1] - r[1]);
+                    row["totalamt"] = CommonTools.CentToYuan((p[1] - r[1]).ToString());
 
                     //微信、支付宝、云闪付
                     string[] channels = { "w", "z", "y" };
@@ -1071,7 +1061,7 @@ namespace FenteVia.Tools
                     ShiftColumns(row, "posvoid", pv);
                     ShiftColumns(row, "posrefund", pr);
                     row["postotalnum"] = (pp[0] + pv[0] + pr[0]).ToString();
-                    row["postotalamt"] = FenToYuan(pp[1] - pv[1] - pr[1]);
+                    row["postotalamt"] = CommonTools.CentToYuan((pp[1] - pv[1] - pr[1]).ToString());
                     row["posflag"] = pp[0] + pv[0] + pr[0] == 0 ? "0"
                         : ShiftSum(conn, "transidchild<>'' AND paymenttype=@x", range, "04")[0] > 0 ? "1" : "2";
 
@@ -1087,7 +1077,7 @@ namespace FenteVia.Tools
                     ShiftColumns(row, "dpvoid", dv);
                     ShiftColumns(row, "dprefund", dr);
                     row["dptotalnum"] = (dp[0] + dv[0] + dr[0]).ToString();
-                    row["dptotalamt"] = FenToYuan(dp[1] - dv[1] - dr[1]);
+                    row["dptotalamt"] = CommonTools.CentToYuan((dp[1] - dv[1] - dr[1]).ToString());
 
                     string sql = "INSERT INTO tb_settlement (" + string.Join(", ", row.Keys) + ") VALUES (@" + string.Join(", @", row.Keys) + ")";
                     using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
@@ -1137,12 +1127,7 @@ namespace FenteVia.Tools
         private static void ShiftColumns(Dictionary<string, string> row, string prefix, int[] sum)
         {
             row[prefix + "num"] = sum[0].ToString();
-            row[prefix + "amt"] = FenToYuan(sum[1]);
-        }
-
-        private static string FenToYuan(int iFen)
-        {
-            return (iFen / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            row[prefix + "amt"] = CommonTools.CentToYuan(sum[1].ToString());
         }
         #endregion
     }
