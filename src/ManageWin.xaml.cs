@@ -21,6 +21,9 @@ namespace FenteVia
 
         public DispatcherTimer TopmostTimer;
 
+        //交接班页面“重新打印”的交接班记录
+        private ShiftWorkItem shiftWorkItem;
+
         public ManageWin()
         {
             InitializeComponent();
@@ -63,12 +66,14 @@ namespace FenteVia
         }
 
         /// <summary>
-        /// 关闭时触发红头事件“03 管理页面关闭”；页面是单例，从框架中取下以便下次再放入
+        /// 关闭时触发红头事件“03 管理页面关闭”；页面是单例，从框架中取下以便下次再放入，
+        /// 交接班页面的重新打印也不再指向本窗口
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
             this.TopmostTimer.Stop();
             frameMain.Content = null;
+            ShiftWorkPage.getInstance().removeClickEvent(btnJjbReprint_Click);
             if (GlobalValues.isHtFlag && GlobalValues.htEventList != null)
             {
                 try
@@ -149,7 +154,7 @@ namespace FenteVia
         }
 
         /// <summary>
-        /// 交接班：统计写入 tb_settlement 后显示今天的交接班记录，新的一条在其中，明细里可补打
+        /// 交接班：统计写入 tb_settlement 后在交接班页面显示新的一条（可重新打印），开启打印小票时打印
         /// </summary>
         private void shiftWork()
         {
@@ -158,9 +163,31 @@ namespace FenteVia
                 ShowHtMessage(sMessage);
                 if (bResult)
                 {
-                    RunAction("jjbcx");
+                    //新的一条是最后插入的一行
+                    using (SQLiteConnection conn = DBManage.GetMyConn())
+                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM tb_settlement ORDER BY rowid DESC LIMIT 1", conn))
+                    using (SQLiteDataReader sdReader = cmd.ExecuteReader())
+                    {
+                        sdReader.Read();
+                        shiftWorkItem = ShiftWorkQuery.readItem(sdReader);
+                    }
+                    ShiftWorkPage shiftWorkPage = ShiftWorkPage.getInstance();
+                    shiftWorkPage.ShowItem(shiftWorkItem, btnJjbReprint_Click);
+                    //页面是单例：先去掉再加，一次点击只打一张
+                    shiftWorkPage.removeClickEvent(btnJjbReprint_Click);
+                    shiftWorkPage.addClickEvent(btnJjbReprint_Click);
+                    showPage(shiftWorkPage);
+                    if (GlobalValues.isPrintTicket)
+                    {
+                        CommonTools.printJjbTicketV2(shiftWorkItem, false);
+                    }
                 }
             });
+        }
+
+        private void btnJjbReprint_Click(object sender, RoutedEventArgs e)
+        {
+            CommonTools.printJjbTicketV2(shiftWorkItem, true);
         }
 
         /// <summary>

@@ -101,70 +101,7 @@ namespace FenteVia.InsetPage
                 while (sdReader.Read())
                 {
                     i++;
-                    ShiftWorkItem swItem = new ShiftWorkItem();
-                    swItem.UserId = sdReader["userid"].ToString().Trim();
-                    swItem.MerNa = sdReader["merna"].ToString().Trim();
-                    swItem.BeginingTime = sdReader["begintime"].ToString().Trim();
-                    swItem.EndTime = sdReader["endtime"].ToString().Trim();
-                    swItem.PayNum = sdReader["paynum"].ToString().Trim();
-                    swItem.PayAmount = sdReader["payamount"].ToString().Trim();
-                    swItem.RefundNum = sdReader["refundnum"].ToString().Trim();
-                    swItem.RefundAmount = sdReader["refundamount"].ToString().Trim();
-                    swItem.SettlementAmout = sdReader["settlementamount"].ToString().Trim();
-                    swItem.MerNo = sdReader["merno"].ToString().Trim();
-                    swItem.TerNo = sdReader["terno"].ToString().Trim();
-                    swItem.POSFlag = sdReader["posflag"].ToString().Trim();
-                    swItem.WVoidNum = sdReader["wvoidnum"].ToString().Trim();
-                    swItem.WVoidAmt = sdReader["wvoidamt"].ToString().Trim();
-                    swItem.ZVoidNum = sdReader["zvoidnum"].ToString().Trim();
-                    swItem.ZVoidAmt = sdReader["zvoidamt"].ToString().Trim();
-                    swItem.YVoidNum = sdReader["yvoidnum"].ToString().Trim();
-                    swItem.YVoidAmt = sdReader["yvoidamt"].ToString().Trim();
-                    swItem.POSVoidNum = sdReader["posvoidnum"].ToString().Trim();
-                    swItem.POSVoidAmt = sdReader["posvoidamt"].ToString().Trim();
-                    swItem.POSTotalNum = sdReader["postotalnum"].ToString().Trim();
-                    swItem.POSTotalAmt = sdReader["postotalamt"].ToString().Trim();
-                    swItem.DPMerNa = sdReader["dpmerna"].ToString().Trim();
-                    swItem.DPMerNo = sdReader["dpmerno"].ToString().Trim();
-                    swItem.DPTerNo = sdReader["dpterno"].ToString().Trim();
-                    swItem.DPFlag = sdReader["dpflag"].ToString().Trim();
-                    swItem.DPPayNum = sdReader["dppaynum"].ToString().Trim();
-                    swItem.DPPayAmt = sdReader["dppayamt"].ToString().Trim();
-                    swItem.DPVoidNum = sdReader["dpvoidnum"].ToString().Trim();
-                    swItem.DPVoidAmt = sdReader["dpvoidamt"].ToString().Trim();
-                    swItem.DPRefundNum = sdReader["dprefundnum"].ToString().Trim();
-                    swItem.DPRefundAmt = sdReader["dprefundamt"].ToString().Trim();
-                    swItem.DPTotalNum = sdReader["dptotalnum"].ToString().Trim();
-                    swItem.DPTotalAmt = sdReader["dptotalamt"].ToString().Trim();
-                    swItem.WPayNum = sdReader["wpaynum"].ToString().Trim();
-                    swItem.WPayAmt = sdReader["wpayamt"].ToString().Trim();
-                    swItem.ZPayNum = sdReader["zpaynum"].ToString().Trim();
-                    swItem.ZPayAmt = sdReader["zpayamt"].ToString().Trim();
-                    swItem.YPayNum = sdReader["ypaynum"].ToString().Trim();
-                    swItem.YPayAmt = sdReader["ypayamt"].ToString().Trim();
-                    swItem.POSPayNum = sdReader["pospaynum"].ToString().Trim();
-                    swItem.POSPayAmt = sdReader["pospayamt"].ToString().Trim();
-                    swItem.WRefundNum = sdReader["wrefundnum"].ToString().Trim();
-                    swItem.WRefundAmt = sdReader["wrefundamt"].ToString().Trim();
-                    swItem.ZRefundNum = sdReader["zrefundnum"].ToString().Trim();
-                    swItem.ZRefundAmt = sdReader["zrefundamt"].ToString().Trim();
-                    swItem.YRefundNum = sdReader["yrefundnum"].ToString().Trim();
-                    swItem.YRefundAmt = sdReader["yrefundamt"].ToString().Trim();
-                    swItem.POSRefundNum = sdReader["posrefundnum"].ToString().Trim();
-                    swItem.POSRefundAmt = sdReader["posrefundamt"].ToString().Trim();
-                    swItem.TotalNum = sdReader["totalnum"].ToString().Trim();
-                    swItem.TotalAmt = sdReader["totalamt"].ToString().Trim();
-                    // An empty WPayNum marks a row without the per-channel breakdown. Its totals
-                    // are worked out here: count = PayNum + RefundNum, and amount =
-                    // settlementamount / 100, so "12345" becomes "123.45". Text that is not a
-                    // number throws, and the catch below ends the query with only the rows read so
-                    // far.
-                    if (swItem.WPayNum.Equals(""))
-                    {
-                        swItem.TotalNum = (Int32.Parse(swItem.PayNum) + Int32.Parse(swItem.RefundNum)).ToString();
-                        swItem.TotalAmt = (float.Parse(swItem.SettlementAmout) / 100).ToString("#0.00");
-                    }
-
+                    ShiftWorkItem swItem = readItem(sdReader);
                     listShiftWork.Add(swItem);
                     //IbIndex, tbDate, tbState, btnDetial
                     String tmpAmout = "0";
@@ -210,6 +147,77 @@ namespace FenteVia.InsetPage
                     wpfMessageBox.ShowDialog();
                 }
             }
+        }
+
+        /// <summary>
+        /// 读取 tb_settlement 的一行（ManageWin 交接班后也用它读出新的一条）
+        /// </summary>
+        public static ShiftWorkItem readItem(SQLiteDataReader sdReader)
+        {
+            ShiftWorkItem swItem = new ShiftWorkItem();
+            swItem.UserId = sdReader["userid"].ToString().Trim();
+            swItem.MerNa = sdReader["merna"].ToString().Trim();
+            swItem.BeginingTime = sdReader["begintime"].ToString().Trim();
+            swItem.EndTime = sdReader["endtime"].ToString().Trim();
+            swItem.PayNum = sdReader["paynum"].ToString().Trim();
+            swItem.PayAmount = sdReader["payamount"].ToString().Trim();
+            swItem.RefundNum = sdReader["refundnum"].ToString().Trim();
+            swItem.RefundAmount = sdReader["refundamount"].ToString().Trim();
+            swItem.SettlementAmout = sdReader["settlementamount"].ToString().Trim();
+            swItem.MerNo = sdReader["merno"].ToString().Trim();
+            swItem.TerNo = sdReader["terno"].ToString().Trim();
+            swItem.POSFlag = sdReader["posflag"].ToString().Trim();
+            swItem.WVoidNum = sdReader["wvoidnum"].ToString().Trim();
+            swItem.WVoidAmt = sdReader["wvoidamt"].ToString().Trim();
+            swItem.ZVoidNum = sdReader["zvoidnum"].ToString().Trim();
+            swItem.ZVoidAmt = sdReader["zvoidamt"].ToString().Trim();
+            swItem.YVoidNum = sdReader["yvoidnum"].ToString().Trim();
+            swItem.YVoidAmt = sdReader["yvoidamt"].ToString().Trim();
+            swItem.POSVoidNum = sdReader["posvoidnum"].ToString().Trim();
+            swItem.POSVoidAmt = sdReader["posvoidamt"].ToString().Trim();
+            swItem.POSTotalNum = sdReader["postotalnum"].ToString().Trim();
+            swItem.POSTotalAmt = sdReader["postotalamt"].ToString().Trim();
+            swItem.DPMerNa = sdReader["dpmerna"].ToString().Trim();
+            swItem.DPMerNo = sdReader["dpmerno"].ToString().Trim();
+            swItem.DPTerNo = sdReader["dpterno"].ToString().Trim();
+            swItem.DPFlag = sdReader["dpflag"].ToString().Trim();
+            swItem.DPPayNum = sdReader["dppaynum"].ToString().Trim();
+            swItem.DPPayAmt = sdReader["dppayamt"].ToString().Trim();
+            swItem.DPVoidNum = sdReader["dpvoidnum"].ToString().Trim();
+            swItem.DPVoidAmt = sdReader["dpvoidamt"].ToString().Trim();
+            swItem.DPRefundNum = sdReader["dprefundnum"].ToString().Trim();
+            swItem.DPRefundAmt = sdReader["dprefundamt"].ToString().Trim();
+            swItem.DPTotalNum = sdReader["dptotalnum"].ToString().Trim();
+            swItem.DPTotalAmt = sdReader["dptotalamt"].ToString().Trim();
+            swItem.WPayNum = sdReader["wpaynum"].ToString().Trim();
+            swItem.WPayAmt = sdReader["wpayamt"].ToString().Trim();
+            swItem.ZPayNum = sdReader["zpaynum"].ToString().Trim();
+            swItem.ZPayAmt = sdReader["zpayamt"].ToString().Trim();
+            swItem.YPayNum = sdReader["ypaynum"].ToString().Trim();
+            swItem.YPayAmt = sdReader["ypayamt"].ToString().Trim();
+            swItem.POSPayNum = sdReader["pospaynum"].ToString().Trim();
+            swItem.POSPayAmt = sdReader["pospayamt"].ToString().Trim();
+            swItem.WRefundNum = sdReader["wrefundnum"].ToString().Trim();
+            swItem.WRefundAmt = sdReader["wrefundamt"].ToString().Trim();
+            swItem.ZRefundNum = sdReader["zrefundnum"].ToString().Trim();
+            swItem.ZRefundAmt = sdReader["zrefundamt"].ToString().Trim();
+            swItem.YRefundNum = sdReader["yrefundnum"].ToString().Trim();
+            swItem.YRefundAmt = sdReader["yrefundamt"].ToString().Trim();
+            swItem.POSRefundNum = sdReader["posrefundnum"].ToString().Trim();
+            swItem.POSRefundAmt = sdReader["posrefundamt"].ToString().Trim();
+            swItem.TotalNum = sdReader["totalnum"].ToString().Trim();
+            swItem.TotalAmt = sdReader["totalamt"].ToString().Trim();
+            // An empty WPayNum marks a row without the per-channel breakdown. Its totals
+            // are worked out here: count = PayNum + RefundNum, and amount =
+            // settlementamount / 100, so "12345" becomes "123.45". Text that is not a
+            // number throws, and the catch in queryJjbcx ends the query with only the rows read
+            // so far.
+            if (swItem.WPayNum.Equals(""))
+            {
+                swItem.TotalNum = (Int32.Parse(swItem.PayNum) + Int32.Parse(swItem.RefundNum)).ToString();
+                swItem.TotalAmt = (float.Parse(swItem.SettlementAmout) / 100).ToString("#0.00");
+            }
+            return swItem;
         }
 
         //交班订单查询/商户收银员查询明细      
