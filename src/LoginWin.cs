@@ -56,6 +56,8 @@ namespace FenteVia
         private void ShowUserMangagerWin()
         {         
             UserManagerWin userWin = new UserManagerWin();           
+            //属于管理窗口：在它上面，登录窗口关闭后仍在
+            userWin.Owner = this.Owner;
             userWin.Show();
         }
         private void tbOk_Click(object sender, RoutedEventArgs e)

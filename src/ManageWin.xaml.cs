@@ -29,7 +29,8 @@ namespace FenteVia
             InitializeComponent();
             this.ShowInTaskbar = false;
 
-            // 与收银窗口相同：每 TopmostRate 秒置顶并激活一次，弹出其他窗口前须先停下
+            // 与收银窗口相同：每 TopmostRate 秒置顶并激活一次，弹出其他窗口前须先停下；
+            // 本窗口所属的窗口（用户管理）开着时不激活
             this.TopmostTimer = new DispatcherTimer();
             this.TopmostTimer.Tick += new EventHandler(this.timeCycle);
             this.TopmostTimer.Interval = TimeSpan.FromSeconds(GlobalValues.TopmostRate);
@@ -54,6 +55,10 @@ namespace FenteVia
 
         private void timeCycle(object sender, EventArgs e)
         {
+            if (this.OwnedWindows.Count > 0)
+            {
+                return;
+            }
             this.Topmost = true;
             this.Activate();
         }
@@ -112,8 +117,12 @@ namespace FenteVia
             this.TopmostTimer.Stop();
             GlobalValues.zbTempX = 0;
             GlobalValues.zbTempY = 0;
+            //取坐标的截屏里不要有管理窗口：先移到屏幕外
+            double dLeft = this.Left;
+            this.Left = SystemParameters.VirtualScreenLeft - this.Width;
             GetPointWin getPointWin = new GetPointWin();
             getPointWin.ShowDialog();
+            this.Left = dLeft;
             this.StartTopTimer();
             return "[" + GlobalValues.zbTempX.ToString() + "," + GlobalValues.zbTempY.ToString() + "]";
         }
@@ -380,6 +389,7 @@ namespace FenteVia
         {
             this.TopmostTimer.Stop();
             LoginWin loginWin = new LoginWin();
+            loginWin.Owner = this;
             loginWin.ShowDialog();
             this.StartTopTimer();
         }
@@ -390,8 +400,13 @@ namespace FenteVia
         private void btnOcrArea_Click(object sender, RoutedEventArgs e)
         {
             this.TopmostTimer.Stop();
+            //截屏里不要有管理窗口：先移到屏幕外
+            double dLeft = this.Left;
+            this.Left = SystemParameters.VirtualScreenLeft - this.Width;
             CopyScreenWinForm copyScreenWinForm = new CopyScreenWinForm();
+            copyScreenWinForm.TopMost = true;
             copyScreenWinForm.ShowDialog();
+            this.Left = dLeft;
             this.StartTopTimer();
 
             JObject obj = CommonTools.getAppcfg();

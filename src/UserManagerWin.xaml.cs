@@ -39,6 +39,7 @@ namespace FenteVia
         private void tbNewUser_Click(object sender, RoutedEventArgs e)
         {
             CreateUserWin cw = new CreateUserWin();
+            cw.Owner = this;
                 cw.ShowDialog();
                 // Reloads the list only when the create dialog reports success.
                 if (cw.DialogResult == true)
@@ -124,6 +125,7 @@ namespace FenteVia
             CreateUserWin cw = new CreateUserWin();
             cw.gsUserName = userList[index].UserName;
             cw.modifyFlag = true;
+            cw.Owner = this;
             cw.ShowDialog();
         }
         /// <summary>
