@@ -201,7 +201,7 @@ namespace FenteVia
 
         /// <summary>
         /// 订单查询、撤销、退款：输入订单号（小票上的系统流水，或本机流水号）找到原收款订单，
-        /// POS 订单走 POS 交易；退款再输入金额（元），默认全额，改小即部分退款
+        /// POS 订单走 POS 交易；退款再输入金额（元），默认未退的余额，改小即部分退款
         /// </summary>
         private void processOrder(string sAction)
         {
@@ -233,7 +233,8 @@ namespace FenteVia
             string sRefundAmt = null;
             if ("sqtk".Equals(sAction))
             {
-                string sInput = inputText("请输入退款金额", CommonTools.CentToYuan(mainTrans.orderAmount));
+                string sLeft = (CommonTools.strToInt(mainTrans.orderAmount) - CommonTools.strToInt(mainTrans.refundAmount)).ToString();
+                string sInput = inputText("请输入退款金额", CommonTools.CentToYuan(sLeft));
                 decimal dAmt;
                 if (sInput == null)
                 {
