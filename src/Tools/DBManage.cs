@@ -336,26 +336,27 @@ namespace FenteVia.Tools
 
         #region 商户
         /// <summary>
-        /// 保存下载的终端密钥：商户号终端号与当前单品商户一致时存入单品商户(qdbs 1)，否则存入通用商户(qdbs 0)
+        /// 保存下载的终端密钥：存入商户号终端号相同的各商户行(下载前管理窗口已写入号码，通用与单品商户可相同)；
+        /// 都没有时，商户号终端号与当前单品商户一致则存为单品商户(qdbs 1)，否则存为通用商户(qdbs 0)
         /// </summary>
         public bool UpdateTermKey(string sMerNa, string sMerNo, string sTermNo, string sTermKey, string sBankFlag)
         {
             try
             {
+                int n = ExecSql("UPDATE tb_merchant SET merna=@p0, termkey=@p1, bankflag=@p2 WHERE merno=@p3 AND termno=@p4",
+                    sMerNa, sTermKey, sBankFlag, sMerNo, sTermNo);
+                if (n > 0)
+                {
+                    return true;
+                }
                 string sQdbs = "0";
                 if (sMerNo.Equals(GlobalValues.MerNoDp.Trim()) && sTermNo.Equals(GlobalValues.TermNoDp.Trim())
                     && !(sMerNo.Equals(GlobalValues.MerNo.Trim()) && sTermNo.Equals(GlobalValues.TermNo.Trim())))
                 {
                     sQdbs = "1";
                 }
-                int n = ExecSql("UPDATE tb_merchant SET merna=@p0, merno=@p1, termno=@p2, termkey=@p3, bankflag=@p4 WHERE qdbs=@p5",
-                    sMerNa, sMerNo, sTermNo, sTermKey, sBankFlag, sQdbs);
-                if (n == 0)
-                {
-                    n = ExecSql("INSERT INTO tb_merchant (merna, merno, termno, termkey, bankflag, qdbs) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
-                        sMerNa, sMerNo, sTermNo, sTermKey, sBankFlag, sQdbs);
-                }
-                return n > 0;
+                return ExecSql("INSERT OR REPLACE INTO tb_merchant (merna, merno, termno, termkey, bankflag, qdbs) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                    sMerNa, sMerNo, sTermNo, sTermKey, sBankFlag, sQdbs) > 0;
             }
             catch (Exception ex)
             {

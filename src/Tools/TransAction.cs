@@ -326,7 +326,7 @@ namespace FenteVia.Tools
 
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
-                StringBuilder sout1 = new StringBuilder(1024);
+                StringBuilder sout1 = new StringBuilder(sin.Length + 1);
                 int i1 = encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
@@ -381,7 +381,7 @@ namespace FenteVia.Tools
 
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
-                sout = new StringBuilder(1024);
+                sout = new StringBuilder(sin.Length + 1);
                 int i = decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0","");//16进制 to utf8
@@ -708,7 +708,7 @@ namespace FenteVia.Tools
 
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
-                StringBuilder sout1 = new StringBuilder(1024);
+                StringBuilder sout1 = new StringBuilder(sin.Length + 1);
                 int i1 = encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
@@ -762,7 +762,7 @@ namespace FenteVia.Tools
 
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
-                sout = new StringBuilder(1024);
+                sout = new StringBuilder(sin.Length + 1);
                 int i = decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -1030,7 +1030,7 @@ namespace FenteVia.Tools
 
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
-                StringBuilder sout1 = new StringBuilder(1024);
+                StringBuilder sout1 = new StringBuilder(sin.Length + 1);
                 int i1 = encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
@@ -1087,7 +1087,7 @@ namespace FenteVia.Tools
 
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
-                sout = new StringBuilder(1024);
+                sout = new StringBuilder(sin.Length + 1);
                 int i = decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -1388,7 +1388,7 @@ namespace FenteVia.Tools
 
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
-                StringBuilder sout1 = new StringBuilder(1024);
+                StringBuilder sout1 = new StringBuilder(sin.Length + 1);
                 int i1 = encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
@@ -1442,7 +1442,7 @@ namespace FenteVia.Tools
 
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
-                sout = new StringBuilder(1024);
+                sout = new StringBuilder(sin.Length + 1);
                 int i = decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -1749,7 +1749,7 @@ namespace FenteVia.Tools
 
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
-                StringBuilder sout1 = new StringBuilder(1024);
+                StringBuilder sout1 = new StringBuilder(sin.Length + 1);
                 int i1 = encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
@@ -1803,7 +1803,7 @@ namespace FenteVia.Tools
 
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
-                sout = new StringBuilder(1024);
+                sout = new StringBuilder(sin.Length + 1);
                 int i = decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8

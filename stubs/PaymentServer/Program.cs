@@ -12,6 +12,8 @@
  * Both listen on 127.0.0.1 only. It runs until Enter is pressed or its standard input is closed.
  * Orders are kept in memory. Rules of its own:
  *   - payer code prefix 10-15 → 01 微信, 25-30 → 02 支付宝, 62 → 03 云闪付, else refused (14);
+ *   - a paid order whose request carries goods (orderDetail.goodsInfo) is answered with orderDetail:
+ *     orderInfo (the request's title as activityname, no discount) and each good with its amount;
  *   - an order of 1000.00 元 (100000 cents) or more needs the payer's password: pay answers 55, the
  *     first query of it still 55, the second query settles it to 00;
  *   - a refund above what is left of the order is refused (61); a void needs an order with no
@@ -227,6 +229,16 @@ namespace FenteVia.PaymentServer
                 return Answer("55", "等待付款人输入密码");
             JObject ans = Paid(Answer("00", "交易成功"), o);
             ans["orderTime"] = o.backTime;
+            //单品营销：按请求的商品逐个算出金额返回，无优惠
+            if (q["orderDetail"] is JObject detail && detail["goodsInfo"] is JArray goods)
+            {
+                JArray goodsInfo = new JArray();
+                foreach (JToken g in goods)
+                    goodsInfo.Add(new JObject { ["id"] = g["id"], ["price"] = g["price"], ["quantity"] = g["quantity"],
+                        ["amount"] = (long.Parse((string)g["price"]) * long.Parse((string)g["quantity"])).ToString(), ["dctamount"] = "0" });
+                ans["orderDetail"] = new JObject { ["orderInfo"] = new JObject { ["activityname"] = detail["orderInfo"]?["title"],
+                    ["dctamount"] = "0", ["merdctamount"] = "0" }, ["goodsInfo"] = goodsInfo };
+            }
             return ans;
         }
 
