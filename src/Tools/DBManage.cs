@@ -1064,16 +1064,17 @@ namespace FenteVia.Tools
                     row["postotalnum"] = (pp[0] + pv[0] + pr[0]).ToString();
                     row["postotalamt"] = CommonTools.CentToYuan((pp[1] - pv[1] - pr[1]).ToString());
                     row["posflag"] = pp[0] + pv[0] + pr[0] == 0 ? "0"
-                        : ShiftSum(conn, "transidchild<>'' AND paymenttype=@x", range, "04")[0] > 0 ? "1" : "2";
+                        : ShiftSum(conn, "(" + pay + " OR " + back + ") AND transidchild<>'' AND paymenttype=@x", range, "04")[0] > 0 ? "1" : "2";
 
-                    //单品商户
+                    //单品商户：只统计单品商户号的流水，未设置单品商户时为 0
+                    const string dpMer = " AND merno<>'' AND merno=@x";
                     row["dpflag"] = GlobalValues.isOpenDanPin ? "1" : "0";
                     row["dpmerna"] = GlobalValues.MerNaDp;
                     row["dpmerno"] = GlobalValues.MerNoDp;
                     row["dpterno"] = GlobalValues.TermNoDp;
-                    int[] dp = ShiftSum(conn, pay + " AND merno=@x", range, GlobalValues.MerNoDp);
-                    int[] dv = ShiftSum(conn, "transid='3' AND backcode='00' AND merno=@x", range, GlobalValues.MerNoDp);
-                    int[] dr = ShiftSum(conn, "transid='2' AND backcode='00' AND merno=@x", range, GlobalValues.MerNoDp);
+                    int[] dp = ShiftSum(conn, pay + dpMer, range, GlobalValues.MerNoDp);
+                    int[] dv = ShiftSum(conn, "transid='3' AND backcode='00'" + dpMer, range, GlobalValues.MerNoDp);
+                    int[] dr = ShiftSum(conn, "transid='2' AND backcode='00'" + dpMer, range, GlobalValues.MerNoDp);
                     ShiftColumns(row, "dppay", dp);
                     ShiftColumns(row, "dpvoid", dv);
                     ShiftColumns(row, "dprefund", dr);
