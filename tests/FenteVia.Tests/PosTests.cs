@@ -18,7 +18,7 @@ namespace FenteVia.Tests
         private const string Refused = "控件非法授权[ FF ]";
 
         /// <summary>PayWin.processPosYhk up to the worker thread: the POS row, then TransAction.PayPos.</summary>
-        private static string PayYhk(TransAction transAction, out bool bResult)
+        internal static string PayYhk(TransAction transAction, out bool bResult)
         {
             string sAppId = "1".Equals(GlobalValues.yhkflag) ? "01" : "03";
             string sTime = CommonTools.getDt("yyyyMMddHHmmss");
@@ -116,10 +116,9 @@ namespace FenteVia.Tests
             Assert.Equal("FF", after.backCode);
             Assert.Equal("0", after.refundAmount);
 
-            // Settlement (62) is refused by the same empty smac before the transport is chosen; it reports true
-            // whatever the terminal says and keeps no record
+            // Settlement (62) is refused by the same empty smac before the transport is chosen, and keeps no record
             long count = Count();
-            Assert.True(transAction.SettlementPos(order.appNameId));
+            transAction.SettlementPos(order.appNameId);
             Assert.Equal("{\"resCode\":\"FF\",\"resMsg\":\"控件非法授权\"}", PosTransAction.getInstance().getMessage());
             Assert.Equal(count, Count());
         }

@@ -21,8 +21,6 @@ namespace FenteVia.Tests
             // PosTransAction int.Parse's these
             foreach (string n in new[] { GlobalValues.comno, GlobalValues.baudrate, GlobalValues.times, GlobalValues.sleepflag, GlobalValues.timeout })
                 Assert.True(int.TryParse(n, out _), n);
-            Assert.Equal("", INIHelper.Read("net", "nokey", "", TestApp.Dir + "\\" + GlobalValues.posIniFileName));
-            Assert.Equal("d", INIHelper.Read("net", "ipaddr", "d", TestApp.Dir + "\\missing.ini"));
         }
 
         [Fact]

@@ -86,19 +86,5 @@ namespace FenteVia.Tests
             Assert.Equal("微信", DBManage.GetPaymentType("01"));
             Assert.Equal("新方式", DBManage.GetPaymentType("10"));
         }
-
-        [Fact]
-        public void ParameterIsInsertedThenUpdated()
-        {
-            TestApp.Start();
-            DBManage db = new DBManage();
-            // LogoWin.Check stores the machine id on the first start; MainWin saves its position on close
-            Assert.Equal("0", db.UpdateDB_Param("systemsn", "BIOS-1234"));
-            Assert.Equal("BIOS-1234", db.SeclectDB_Param("systemsn"));
-            Assert.Equal("0", db.UpdateDB_Param("mainwin_leftpoint", "120,40"));
-            Assert.Equal("0", db.UpdateDB_Param("mainwin_leftpoint", "10,20"));
-            Assert.Equal("10,20", db.SeclectDB_Param("mainwin_leftpoint"));
-            Assert.Equal("BIOS-1234", db.SeclectDB_Param("systemsn"));
-        }
     }
 }

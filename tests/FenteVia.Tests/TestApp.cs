@@ -78,12 +78,14 @@ namespace FenteVia.Tests
             Call(logoWin, "initPaymentType");
         }
 
-        /// <summary>Runs SQL on the program's database (test set-up only).</summary>
-        public static void Sql(string sql)
+        /// <summary>Runs SQL on the program's database (test set-up only); args are @p0, @p1, ...</summary>
+        public static void Sql(string sql, params object[] args)
         {
             using (SQLiteConnection conn = DBManage.GetMyConn())
             using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
             {
+                for (int i = 0; i < args.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, args[i]);
                 cmd.ExecuteNonQuery();
             }
         }

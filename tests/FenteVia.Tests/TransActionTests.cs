@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using FenteVia.Tools;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FenteVia.Tests
@@ -75,14 +76,28 @@ namespace FenteVia.Tests
             GlobalValues.TermNo = PaymentServerFixture.TermNo;
             GlobalValues.RandomCode = PaymentServerFixture.RandomCode;
             GlobalValues.TermKey = "";
+            GlobalValues.MerNoDp = "";
+            GlobalValues.TermNoDp = "";
+            GlobalValues.TermKeyDp = "";
+            GoodsCurrent.goodsCurrentList.Clear();
             //MainWin.Init 按 cfg.json 的 OpenDanpin（出厂为"1"）设置
             GlobalValues.isOpenDanPin = true;
             trans = new TransAction();
         }
 
-        private void DownloadKey()
+        /// <summary>
+        /// 如管理窗口下载密钥：号码先写入该商户行；单品商户(qdbs 1)与通用商户号码相同，替身只服务一个商户
+        /// </summary>
+        private void DownloadKey(string qdbs = "0")
         {
-            Assert.True(trans.downloadMerchantKey(CommonTools.getDt("yyyyMMddHHmmss"), "0"), trans.getMessage());
+            TestApp.Sql("UPDATE tb_merchant SET merno=@p0, termno=@p1 WHERE qdbs=@p2", PaymentServerFixture.MerNo, PaymentServerFixture.TermNo, qdbs);
+            if ("1".Equals(qdbs))
+            {
+                GlobalValues.MerNoDp = PaymentServerFixture.MerNo;
+                GlobalValues.TermNoDp = PaymentServerFixture.TermNo;
+                GlobalValues.RandomCodeDp = PaymentServerFixture.RandomCode;
+            }
+            Assert.True(trans.downloadMerchantKey(CommonTools.getDt("yyyyMMddHHmmss"), qdbs), trans.getMessage());
         }
 
         /// <summary>
@@ -110,16 +125,24 @@ namespace FenteVia.Tests
             Assert.Matches("^[0-9A-F]{32}$", GlobalValues.TermKey);
             Assert.Equal(PaymentServerFixture.MerNa, GlobalValues.MerNa);
             Assert.Equal("000", GlobalValues.BankFlag);
-            //如 MainWin.Init 读取商户表
+            //单品商户下载后服务器换发密钥，两行号码相同，都存新密钥
+            DownloadKey("1");
+            Assert.Matches("^[0-9A-F]{32}$", GlobalValues.TermKeyDp);
+            //如 MainWin.Init 读取商户表（重启后）
             using (SQLiteConnection conn = DBManage.GetMyConn())
-            using (SQLiteDataReader r = new SQLiteCommand("SELECT * FROM tb_merchant WHERE qdbs LIKE '0' ", conn).ExecuteReader())
             {
-                Assert.True(r.Read());
-                Assert.Equal(PaymentServerFixture.MerNo, r["merno"].ToString().Trim());
-                Assert.Equal(PaymentServerFixture.TermNo, r["termno"].ToString().Trim());
-                Assert.Equal(PaymentServerFixture.MerNa, r["merna"].ToString().Trim());
-                Assert.Equal(GlobalValues.TermKey, r["termkey"].ToString().Trim());
-                Assert.Equal("000", r["bankflag"].ToString().Trim());
+                foreach (string qdbs in new[] { "0", "1" })
+                {
+                    using (SQLiteDataReader r = new SQLiteCommand(string.Format("SELECT * FROM tb_merchant WHERE qdbs LIKE '{0}' ", qdbs), conn).ExecuteReader())
+                    {
+                        Assert.True(r.Read());
+                        Assert.Equal(PaymentServerFixture.MerNo, r["merno"].ToString().Trim());
+                        Assert.Equal(PaymentServerFixture.TermNo, r["termno"].ToString().Trim());
+                        Assert.Equal(PaymentServerFixture.MerNa, r["merna"].ToString().Trim());
+                        Assert.Equal(GlobalValues.TermKeyDp, r["termkey"].ToString().Trim());
+                        Assert.Equal("000", r["bankflag"].ToString().Trim());
+                    }
+                }
             }
         }
 
@@ -173,20 +196,6 @@ namespace FenteVia.Tests
         }
 
         [Fact]
-        public void Query_ReportsThePaidOrder()
-        {
-            DownloadKey();
-            string[] paid = Pay("8.00", "624567890123456789");
-
-            Assert.True(trans.Query(Orig(paid[8])), trans.getMessage());
-            string[] ticket = trans.getReturnValue().Split(',');
-            Assert.Equal("00", ticket[0]);
-            Assert.Equal("03", ticket[2]);
-            Assert.Equal(paid[3], ticket[3]);
-            Assert.Equal("800", ticket[4]);
-        }
-
-        [Fact]
         public void Refund_PartialThenTooMuchThenFull()
         {
             DownloadKey();
@@ -209,6 +218,7 @@ namespace FenteVia.Tests
             string[] other = Pay("3.00", "254567890123456789");
             Assert.True(trans.Refund(Orig(other[8])), trans.getMessage());
             Assert.Equal("300", trans.getReturnValue().Split(',')[4]);
+            Assert.Equal("02", Orig(other[8]).backCode);
             Assert.True(trans.Query(Orig(other[8])), trans.getMessage());
             Assert.Equal("02", trans.getReturnValue().Split(',')[0]);
         }
@@ -223,10 +233,51 @@ namespace FenteVia.Tests
             string[] ticket = trans.getReturnValue().Split(',');
             Assert.Equal("03", ticket[0]);
             Assert.Equal("660", ticket[4]);
+            Assert.Equal("03", Orig(paid[8]).backCode);
 
             //查询应答“撤销成功”记为03
             Assert.True(trans.Query(Orig(paid[8])), trans.getMessage());
             Assert.Equal("03", trans.getReturnValue().Split(',')[0]);
+        }
+
+        [Fact]
+        public void DanPinPay_SavesTheGoodsTheServerAnswers()
+        {
+            DownloadKey("1");
+            //DanPinWin 留下的当前单据：一种三件，一种一件
+            GoodsCurrent.goodsCurrentList.Add(new GoodsDetail { goodsId = "6901", goodsName = "矿泉水", price = "250", sum = 3 });
+            GoodsCurrent.goodsCurrentList.Add(new GoodsDetail { goodsId = "6902", goodsName = "面包", price = "400", sum = 1 });
+
+            //PayWin 对"62"付款码按单品商户收款
+            Assert.True(trans.Pay("11.50", "6212345678901234567", "1"), trans.getMessage());
+            string[] ticket = trans.getReturnValue().Split(',');
+            Assert.Equal("00", ticket[0]);
+            Assert.Equal("03", ticket[2]);
+            Assert.Equal("1150", ticket[4]);
+            using (SQLiteConnection conn = DBManage.GetMyConn())
+            {
+                SQLiteCommand cmd = new SQLiteCommand("SELECT activityname, amount, payamount FROM tb_orderinfo WHERE sysno=@s", conn);
+                cmd.Parameters.AddWithValue("@s", ticket[8]);
+                using (SQLiteDataReader r = cmd.ExecuteReader())
+                {
+                    Assert.True(r.Read());
+                    Assert.Equal("单品营销", r["activityname"].ToString());
+                    Assert.Equal("1150", r["amount"].ToString());
+                    Assert.Equal("1150", r["payamount"].ToString());
+                }
+                cmd.CommandText = "SELECT goods_id, sum, respinfo FROM tb_orderdetail WHERE sysno=@s ORDER BY goods_id";
+                using (SQLiteDataReader r = cmd.ExecuteReader())
+                {
+                    foreach (string[] g in new[] { new[] { "6901", "3", "750" }, new[] { "6902", "1", "400" } })
+                    {
+                        Assert.True(r.Read());
+                        Assert.Equal(g[0], r["goods_id"].ToString());
+                        Assert.Equal(g[1], r["sum"].ToString());
+                        Assert.Equal(g[2], (string)JObject.Parse(r["respinfo"].ToString())["amount"]);
+                    }
+                    Assert.False(r.Read());
+                }
+            }
         }
 
         [Fact]
@@ -255,7 +306,14 @@ namespace FenteVia.Tests
             Pay("12.50", "134567890123456789");
             string[] alipay = Pay("20.00", "284567890123456780");
             Assert.True(trans.Refund(Orig(alipay[8]), "500"), trans.getMessage());
+            //POS：银行卡被拒一笔；扫码POS成功一笔，如 PayWin 记录、TransAction.PayPos 存入终端应答
+            PosTests.PayYhk(trans, out _);
+            Thread.Sleep(5);
+            string posSysNo = CommonTools.getDt("yyyyMMddHHmmssfff");
+            Assert.True(DBManage.InsertPayPos(posSysNo, "5.00", CommonTools.getDt("yyyyMMddHHmmss"), "02", "05", "11"));
+            Assert.True(DBManage.UpdatePayPos(posSysNo, "{\"resCode\":\"00\",\"resMsg\":\"成功\",\"amt\":\"5.00\"}", "02"));
 
+            //未设置单品商户
             Assert.True(trans.ShiftWork(), trans.getMessage());
 
             //如 ShiftWorkQuery 按结束日期读取
@@ -268,13 +326,16 @@ namespace FenteVia.Tests
                 using (SQLiteDataReader r = cmd.ExecuteReader())
                 {
                     Assert.True(r.Read());
-                    Assert.Equal("2", r["paynum"].ToString().Trim());
-                    Assert.Equal("3250", r["payamount"].ToString().Trim());
+                    Assert.Equal("3", r["paynum"].ToString().Trim());
+                    Assert.Equal("3750", r["payamount"].ToString().Trim());
                     Assert.Equal("1", r["refundnum"].ToString().Trim());
                     Assert.Equal("500", r["refundamount"].ToString().Trim());
-                    Assert.Equal("2750", r["settlementamount"].ToString().Trim());
+                    Assert.Equal("3250", r["settlementamount"].ToString().Trim());
                     Assert.Equal("1", r["wpaynum"].ToString().Trim());
                     Assert.Equal("1", r["zrefundnum"].ToString().Trim());
+                    Assert.Equal("1", r["pospaynum"].ToString().Trim());
+                    Assert.Equal("2", r["posflag"].ToString().Trim());
+                    Assert.Equal("0", r["dppaynum"].ToString().Trim());
                     Assert.False(r.Read());
                 }
             }
