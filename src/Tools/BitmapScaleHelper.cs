@@ -123,6 +123,11 @@ namespace FenteVia.Tools
                 // an offset of 12.
                 Point ps = new Point((int)(((decimal)(width - percentBitmap.Width) / 2)), (int)(((decimal)(height - percentBitmap.Height) / 2)));
                 g.DrawImage(percentBitmap, ps);
+                // ScaleProportional hands back the source itself when no scaling was needed.
+                if (percentBitmap != bitmap)
+                {
+                    percentBitmap.Dispose();
+                }
             }
 
             return resultBitmap;

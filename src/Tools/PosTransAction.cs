@@ -1209,19 +1209,16 @@ namespace FenteVia.Tools
             }
 
             jObject["transData"] = jitem;
-            if (jObject == null)
+            // An app name or transaction that no branch above knows sets no transId: no command.
+            if (jObject["transId"] == null)
             {
                 return 2;
             }
-            // The JSON is serialised indented and every newline, carriage return and space is then
-            // removed. This also strips spaces inside values, which is why the "POS 通" name has to
-            // be restored below.
-            sSendMsg = jObject.ToString();
+            // The JSON is serialised compact, so spaces inside values are sent as they are.
+            sSendMsg = jObject.ToString(Formatting.None);
             sSendMsg = sSendMsg.Replace("\n", "");
             sSendMsg = sSendMsg.Replace("\r", "");
-            sSendMsg = sSendMsg.Replace(" ", "");
-            // This must run after the space removal above. Both "POS通" from the 51 branch and the
-            // stripped "POS 通" app name come back out as "POS 通".
+            // "POS通" from the 51 branch goes out as the "POS 通" app name.
             if (sSendMsg.Contains("POS通"))
             {
                 sSendMsg = sSendMsg.Replace("POS通", "POS 通");

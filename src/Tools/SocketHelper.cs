@@ -98,11 +98,12 @@ namespace FenteVia.Tools
             return ret;
         }
         /// <summary>
-        /// Closes and disposes each port in turn; if any step throws, it logs the error and returns
-        /// false, and the remaining ports may stay open.
+        /// Closes and disposes each port in turn; if a port throws, it logs the error, still closes
+        /// the other one, and returns false.
         /// </summary>
         public bool StopSocketHelper()
         {
+            bool ret = true;
             lock (SynObject)
             {
                 StartFlag = false;
@@ -119,7 +120,14 @@ namespace FenteVia.Tools
                     agantPort.Dispose();
                 }
                 agantPort = null;
-
+            }
+            catch(Exception ex)
+            {
+                CommonTools.WriteErrorLog("串口关闭失败：" + ex.Message);
+                ret = false;
+            }
+            try
+            {
                 if (customerPort != null && customerPort.IsOpen == true)
                 {
                     customerPort.Close();
@@ -129,7 +137,7 @@ namespace FenteVia.Tools
                     customerPort.Dispose();
                 }
                 customerPort = null;
-                return true;
+                return ret;
             }
             catch(Exception ex)
             {
@@ -223,9 +231,19 @@ namespace FenteVia.Tools
             Console.Write(indata);
             dealData(indata);
 
-            if (customerPort != null && customerPort.IsOpen == true)
+            // Stop or restart may close the port on the UI thread meanwhile: the write then fails
+            // and the chunk is not forwarded.
+            SerialPort port = customerPort;
+            try
             {
-                customerPort.Write(indata);
+                if (port != null && port.IsOpen == true)
+                {
+                    port.Write(indata);
+                }
+            }
+            catch (Exception ex)
+            {
+                CommonTools.WriteErrorLog("客显串口转发失败：" + ex.Message);
             }
         }
 
@@ -252,10 +270,10 @@ namespace FenteVia.Tools
             if (sdata.Length > 8 && sdata.Contains(btFlagBeginString))
             {
                 int index = sdata.IndexOf(btFlagBeginString);
-                int endIndex = sdata.IndexOf(btFlagEndString);
+                int endIndex = sdata.IndexOf(btFlagEndString, index + btFlagBeginString.Length);
                 CommonTools.WriteLog("com index:" + index.ToString() + " endinde:" + endIndex.ToString());
                 // With no end marker, the amount runs to the end of the chunk. The end marker is
-                // searched from the start of the string, not after the begin marker.
+                // searched after the begin marker.
                 if (endIndex <= 0)
                 {
                     endIndex = sdata.Length;
@@ -273,7 +291,7 @@ namespace FenteVia.Tools
             else if (sdata.Contains(ybFlagBeginString))
             {
                 int index = sdata.IndexOf(ybFlagBeginString);
-                int endIndex = sdata.IndexOf(ybFlagEndString);
+                int endIndex = sdata.IndexOf(ybFlagEndString, index + ybFlagBeginString.Length);
                 CommonTools.WriteLog("com index:" + index.ToString() + " endinde:" + endIndex.ToString());
                 if (endIndex <= 0)
                 {
@@ -286,7 +304,7 @@ namespace FenteVia.Tools
                 CommonTools.WriteLog("com amtString:" + amtString);
             }
             //custom
-            else if (sdata.Contains(customHead))
+            else if (customHead.Length > 0 && sdata.Contains(customHead))
             {
                 int index = sdata.IndexOf(customHead);
                 int endIndex = 0;
@@ -296,7 +314,7 @@ namespace FenteVia.Tools
                 }
                 else
                 {
-                    endIndex = sdata.IndexOf(customTail);
+                    endIndex = sdata.IndexOf(customTail, index + customHead.Length);
                     if (endIndex <= 0)
                     {
                         endIndex = sdata.Length;

@@ -16,19 +16,20 @@ namespace FenteVia.Tools
         public static Socket CreateTcpConn(string TcpAddress, string TcpPort)
         {
 
+            Socket socket = null;
             try
             {
               
-                // A host name is resolved through DNS and its first address is used, even though
+                // A host name is resolved through DNS and its first IPv4 address is used, since
                 // the socket is IPv4-only.
                 bool flag = IPAddress.TryParse(TcpAddress, out IPAddress ipAddress);
                 if (!flag)
                 {
                     IPHostEntry ipHE = Dns.GetHostEntry(TcpAddress);
                     IPAddress[] aipAddress = ipHE.AddressList;
-                    ipAddress = aipAddress[0];
+                    ipAddress = aipAddress.First(a => a.AddressFamily == AddressFamily.InterNetwork);
                 }
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 int useridint = int.Parse(TcpPort.ToString().Trim());
                 // Reads wait at most 60 s before they throw.
                 socket.ReceiveTimeout = 60000;
@@ -39,6 +40,10 @@ namespace FenteVia.Tools
             catch (Exception ex)
             {
                 Console.WriteLine("连接失败：{0}", ex);
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 return null;
             }
         }
@@ -54,14 +59,17 @@ namespace FenteVia.Tools
 
             int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
 
+            RecvBuffer buffer = new RecvBuffer();
             byte[] AcceptMsgBytes = new byte[1024];
             int nDataSize = 1;
             string strRet = "";
             while (nDataSize > 0)
             {
                 nDataSize = socket.Receive(AcceptMsgBytes, AcceptMsgBytes.Length, SocketFlags.None);
-                strRet += Encoding.GetEncoding("GBK").GetString(AcceptMsgBytes, 0, nDataSize);
+                buffer.Append(AcceptMsgBytes, nDataSize);
             }
+            // Decoded once at the end, so a two-byte character split across two reads stays whole.
+            strRet = Encoding.GetEncoding("GBK").GetString(buffer.Buffer, 0, buffer.DataSize);
 
             return strRet;
         }
@@ -69,6 +77,7 @@ namespace FenteVia.Tools
         public static Socket CreateTcpConn(string TcpAddress, string TcpPort, string sTimeout)
         {
 
+            Socket socket = null;
             try
             {
 
@@ -77,11 +86,11 @@ namespace FenteVia.Tools
                 {
                     IPHostEntry ipHE = Dns.GetHostEntry(TcpAddress);
                     IPAddress[] aipAddress = ipHE.AddressList;
-                    ipAddress = aipAddress[0];
+                    ipAddress = aipAddress.First(a => a.AddressFamily == AddressFamily.InterNetwork);
                 }
                 // sTimeout is in seconds; for example, "30" gives a receive timeout of 30000 ms.
                 int iTi = int.Parse(sTimeout) * 1000;
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 int useridint = int.Parse(TcpPort.ToString().Trim());
                 socket.ReceiveTimeout = iTi;
                 socket.SendTimeout = 30*1000;  
@@ -92,6 +101,10 @@ namespace FenteVia.Tools
             catch (Exception ex)
             {
                 Console.WriteLine("连接失败：{0}", ex);
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 return null;
             }
         }
@@ -104,8 +117,6 @@ namespace FenteVia.Tools
         {
             byte[] SendData = Encoding.GetEncoding("GBK").GetBytes(sSend);
 
-            int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
-
             RecvBuffer buffer = new RecvBuffer();
 
             byte[] AcceptMsgBytes = new byte[1024];
@@ -114,6 +125,8 @@ namespace FenteVia.Tools
 
             try
             {
+                int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
+
                 while (nDataSize > 0)
                 {
                     nDataSize = socket.Receive(AcceptMsgBytes, AcceptMsgBytes.Length, SocketFlags.None);

@@ -41,7 +41,8 @@ namespace FenteVia.Tools
             string result = getOCRData();
             Console.WriteLine("dev 结果1 :" + result);
 
-            // A null result comes from a failed OCR call and is returned as an empty string.
+            // A null result comes from a failed capture or OCR call and is returned as an empty
+            // string.
             if (result == null)
                 return "";
             result = result.Replace(" ", "");
@@ -86,7 +87,7 @@ namespace FenteVia.Tools
 
         public static bool isMoney(string input)
         {
-            string pattern = "^[0-9]{1,}\\.{0,1}[0-9]{1,}$";
+            string pattern = "^[0-9]{1,}(\\.[0-9]{1,}){0,1}$";
             return Regex.IsMatch(input, pattern, RegexOptions.IgnoreCase);
         }
 
@@ -96,6 +97,12 @@ namespace FenteVia.Tools
 
             string ret = null;
             Bitmap tmpBitmap = getScreenCapture();
+            //截屏失败时不识别上次留下的图片
+            if (tmpBitmap == null)
+            {
+                return ret;
+            }
+            tmpBitmap.Dispose();
             Console.WriteLine("截屏路径：" + GlobalValues.AppPath);
             try
             {
@@ -132,6 +139,7 @@ namespace FenteVia.Tools
                 Graphics g = Graphics.FromImage(scNxtImg);
                 g.CopyFromScreen(GlobalValues.scStartX, GlobalValues.scStartY, 0, 0,
                 new System.Drawing.Size(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height));
+                g.Dispose();
                 
                 double times = (GlobalValues.scScale / 100.0);
                 Console.WriteLine("缩放比例："+ GlobalValues.scScale.ToString()+" "+ times.ToString()+" orign width:" 
@@ -145,10 +153,13 @@ namespace FenteVia.Tools
                         + " new Height:" + newBitmap.Height.ToString());
                     if (newBitmap != null)
                     {
+                        scNxtImg.Dispose();
                         scNxtImg = newBitmap;
                     }
                 }
-                scNxtImg = dealBitmap(scNxtImg);
+                Bitmap dealtImg = dealBitmap(scNxtImg);
+                scNxtImg.Dispose();
+                scNxtImg = dealtImg;
                 CommonTools.WriteLog("文件名："+GlobalValues.AppPath+GlobalValues.scTmpName);
                 scNxtImg.Save(GlobalValues.AppPath+GlobalValues.scTmpName);
                 scNxtImg.Save(GlobalValues.AppPath+GlobalValues.scTmpName);
@@ -156,6 +167,11 @@ namespace FenteVia.Tools
             catch(Exception ex)
             {
                 CommonTools.WriteErrorLog("屏幕截取异常：" + ex.ToString());
+                if (scNxtImg != null)
+                {
+                    scNxtImg.Dispose();
+                }
+                scNxtImg = null;
             }
             return scNxtImg;
 

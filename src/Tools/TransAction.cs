@@ -529,6 +529,9 @@ namespace FenteVia.Tools
             catch (Exception ex)
             {
                 CommonTools.WriteErrorLog("调起POS异常：" + ex.ToString());   
+                //调起失败按失败记账，不当作成功
+                isOkResult = -1;
+                rtnArr = "{\"resCode\":\"FF\",\"resMsg\":\"调起POS异常\"}";
             }
             CommonTools.WriteLog("请求结束");
             if (isOkResult == 0)
@@ -1647,6 +1650,13 @@ namespace FenteVia.Tools
                 respCode = jsonObject["resCode"].ToString().Trim();
                 respMsg = jsonObject["resMsg"].ToString().Trim();
                 CommonTools.WriteLog(  jsonObject.ToString());
+                if (ir != 0 || !"00".Equals(respCode))
+                {
+                    strLog = "POS结算失败 " + respMsg + "[ " + respCode + " ]";
+                    CommonTools.WriteErrorLog(strLog);
+                    gsMessage = strLog;
+                    return false;
+                }
                 return true;
             }
             catch (Exception ex)

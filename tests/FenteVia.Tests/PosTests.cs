@@ -118,8 +118,8 @@ namespace FenteVia.Tests
 
             // Settlement (62) is refused by the same empty smac before the transport is chosen, and keeps no record
             long count = Count();
-            transAction.SettlementPos(order.appNameId);
-            Assert.Equal("{\"resCode\":\"FF\",\"resMsg\":\"控件非法授权\"}", PosTransAction.getInstance().getMessage());
+            Assert.False(transAction.SettlementPos(order.appNameId));
+            Assert.Equal("POS结算失败 " + Refused, transAction.getMessage());
             Assert.Equal(count, Count());
         }
     }

@@ -51,6 +51,10 @@ namespace FenteVia.Tests
 
                 Paint(form);
                 Assert.Equal("128.50", TesseractOCR.getAmount());
+                // 区域无效截屏失败：不识别上次留下的截图
+                GlobalValues.scEndX = GlobalValues.scStartX;
+                Assert.Equal("", TesseractOCR.getAmount());
+                GlobalValues.scEndX = 400;
 
                 amount = "TOTAL";
                 other = "";
