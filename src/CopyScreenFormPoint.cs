@@ -38,6 +38,7 @@ namespace FenteVia
             Image img = new Bitmap(rectangle.Width, rectangle.Height);
             Graphics gc = Graphics.FromImage(img);
             gc.CopyFromScreen(new Point(0, 0), new Point(0, 0), rectangle.Size);
+            gc.Dispose();
             // Form and picture box are sized to the screen so that picture-box mouse coordinates
             // match screen pixels one to one, since the image is stretched to fill the box.
             this.Width = rectangle.Width;

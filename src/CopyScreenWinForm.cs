@@ -49,6 +49,7 @@ namespace FenteVia
             Image img = new Bitmap(rectangle.Width, rectangle.Height);
             Graphics gc = Graphics.FromImage(img);
             gc.CopyFromScreen(new Point(0, 0), new Point(0, 0), rectangle.Size);
+            gc.Dispose();
             this.Width = rectangle.Width;
             this.Height = rectangle.Height;
             this.Left = 0;
@@ -80,9 +81,18 @@ namespace FenteVia
                 maxY = Math.Max(firstPoint.Y, secondPoint.Y);
                 //那鼠标给的x,y坐标绘制矩形框
                 Image img = new Bitmap(cachImage);//注意这里需要重新复制图像副本
-                Graphics gc = Graphics.FromImage(img);
-                gc.DrawRectangle(new Pen(Color.Red), minX, minY, maxX - minX, maxY - minY);
+                using (Graphics gc = Graphics.FromImage(img))
+                using (Pen pen = new Pen(Color.Red))
+                {
+                    gc.DrawRectangle(pen, minX, minY, maxX - minX, maxY - minY);
+                }
+                //换下的上一帧（不是截屏原图）释放
+                Image oldImg = pbMain.BackgroundImage;
                 pbMain.BackgroundImage = img;
+                if (oldImg != null && oldImg != cachImage)
+                {
+                    oldImg.Dispose();
+                }
                 GC.Collect();
             }
         }

@@ -109,6 +109,8 @@ namespace FenteVia
             {
                 CommonTools.WriteErrorLog(ex.Message);
                 Console.WriteLine("保存出错");
+                wpfMessageBox.gsMessage = "保存出错：" + ex.Message;
+                wpfMessageBox.ShowDialog();
             }
         }
 

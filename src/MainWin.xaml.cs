@@ -163,8 +163,8 @@ namespace FenteVia
             Home.Click += new EventHandler(Close_Click);
 
             // isShowMain is only set in Init, which runs from Window_Loaded after this
-            // constructor, so this menu choice reads the value it had before Init ran.
-            if (GlobalValues.isShowMain)
+            // constructor, so the menu is chosen from the setting Init reads it from.
+            if ("1".Equals(Convert.ToString(CommonTools.getAppcfg()["IsShowMain"])))
             {
                 //设置托盘上下文菜单
                 _contextMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] 
@@ -1128,15 +1128,15 @@ namespace FenteVia
         }
 
         /// <summary>
-        /// Call this only after the item has been appended to GoodsCurrent.goodsCurrentList: the
-        /// new row's position comes from the list count. Example: the third item gives iCurPos 2, a
-        /// window height of 100 and a row top margin of 65.
+        /// Call this only when the item is in GoodsCurrent.goodsCurrentList: the row's position
+        /// comes from its index in the list. Example: the third item gives iCurPos 2, a window
+        /// height of 100 and a row top margin of 65.
         /// </summary>
         private void AddDanPinCtl(GoodsDetail goodsDetail)
         {
             int iCount = GoodsCurrent.goodsCurrentList.Count;
             System.Diagnostics.Debug.WriteLine("iCount=" + iCount.ToString());
-            int iCurPos = iCount - 1;
+            int iCurPos = GoodsCurrent.goodsCurrentList.IndexOf(goodsDetail);
             GlobalValues.danPinWin.Height = 50 + iCurPos * 25; ;  //2016.06.21
 
             TextBlock textname = new TextBlock();

@@ -382,10 +382,10 @@ namespace FenteVia
             TimeSpan ts = dtKeyUp.Subtract(dtKeyDown);
             int iCursor = 0;
 
-            // Only the Milliseconds component of the gap between key down and key up is tested. A
-            // keystroke released within 20 ms of its press is dropped, so that a scanner's burst
-            // of characters does not go into the amount box one key at a time.
-            if (ts.Milliseconds < 20)//用于扫码枪输入，完毕后自动回车（主要用于直连，因为部分扫码枪先出值后在触发回车事件）
+            // The whole gap between key down and key up is tested. A keystroke released within
+            // 20 ms of its press is dropped, so that a scanner's burst of characters does not go
+            // into the amount box one key at a time.
+            if (ts.TotalMilliseconds < 20)//用于扫码枪输入，完毕后自动回车（主要用于直连，因为部分扫码枪先出值后在触发回车事件）
             {
                 return;
             }
@@ -1247,6 +1247,13 @@ namespace FenteVia
             StringBuilder sbTime = new StringBuilder(sTime);
             StringBuilder sbJsonData = new StringBuilder(sJsonData);
 
+            // The running check comes before the database insert, so a skipped attempt leaves
+            // no stored record.
+            if (GlobalValues.IsTranRunning)
+            {
+                return;
+            }
+
             //保存POS交易记录
             bResult = DBManage.InsertPayPos(sSysNo, sAmount, sTime, sAppId, "04", sTransId);
             if (!bResult)
@@ -1254,18 +1261,12 @@ namespace FenteVia
                 TopmostTimer.Stop();
                 this.wpfMessageBox.gsMessage = "登记POS收款记录失败";
                 this.wpfMessageBox.ShowDialog();
-                // This return leaves the topmost timer stopped. Nothing restarts it on this path.
+                this.StartTopTimer();
                 return;
             }
 
 
             TransAction transAction = new TransAction();
-            // The running check comes after the database insert, so a skipped attempt still leaves
-            // a stored record.
-            if (GlobalValues.IsTranRunning)
-            {
-                return;
-            }
 
             waitingBox = new WpfWaitingBox();
             waitingBox.Show();
@@ -1380,6 +1381,11 @@ namespace FenteVia
             StringBuilder sbTime = new StringBuilder(sTime);
             StringBuilder sbJsonData = new StringBuilder(sJsonData);
 
+            if (GlobalValues.IsTranRunning)
+            {
+                return;
+            }
+
             //保存POS交易记录
             bResult = DBManage.InsertPayPos(sSysNo, sAmount, sTime, sAppName, "05", sTransId);
             if (!bResult)
@@ -1387,14 +1393,11 @@ namespace FenteVia
                 TopmostTimer.Stop();
                 this.wpfMessageBox.gsMessage = "登记POS收款记录失败";
                 this.wpfMessageBox.ShowDialog();
+                this.StartTopTimer();
                 return;
             }
 
             TransAction transAction = new TransAction();
-            if (GlobalValues.IsTranRunning)
-            {
-                return;
-            }
 
             waitingBox = new WpfWaitingBox();
             waitingBox.Show();
@@ -1503,6 +1506,11 @@ namespace FenteVia
             StringBuilder sbTime = new StringBuilder(sTime);
             StringBuilder sbJsonData = new StringBuilder(sJsonData);
 
+            if (GlobalValues.IsTranRunning)
+            {
+                return;
+            }
+
             //保存POS交易记录
             bResult = DBManage.InsertPayPos(sSysNo, sAmount, sTime, sAppName, "06", sTransId);
             if (!bResult)
@@ -1510,14 +1518,11 @@ namespace FenteVia
                 TopmostTimer.Stop();
                 this.wpfMessageBox.gsMessage = "登记POS收款记录失败";
                 this.wpfMessageBox.ShowDialog();
+                this.StartTopTimer();
                 return;
             }
 
             TransAction transAction = new TransAction();
-            if (GlobalValues.IsTranRunning)
-            {
-                return;
-            }
 
             waitingBox = new WpfWaitingBox();
             waitingBox.Show();
@@ -1625,6 +1630,11 @@ namespace FenteVia
             StringBuilder sbTime = new StringBuilder(sTime);
             StringBuilder sbJsonData = new StringBuilder(sJsonData);
 
+            if (GlobalValues.IsTranRunning)
+            {
+                return;
+            }
+
             //保存POS交易记录
             bResult = DBManage.InsertPayPos(sSysNo, sAmount, sTime, sAppName, "08", sTransId);
             if (!bResult)
@@ -1632,14 +1642,11 @@ namespace FenteVia
                 TopmostTimer.Stop();
                 this.wpfMessageBox.gsMessage = "登记POS收款记录失败";
                 this.wpfMessageBox.ShowDialog();
+                this.StartTopTimer();
                 return;
             }
 
             TransAction transAction = new TransAction();
-            if (GlobalValues.IsTranRunning)
-            {
-                return;
-            }
 
             waitingBox = new WpfWaitingBox();
             waitingBox.Show();
@@ -1754,6 +1761,11 @@ namespace FenteVia
             StringBuilder sbTime = new StringBuilder(sTime);
             StringBuilder sbJsonData = new StringBuilder(sJsonData);
 
+            if (GlobalValues.IsTranRunning)
+            {
+                return;
+            }
+
             //保存POS交易记录
             bResult = DBManage.InsertPayPos(sSysNo, sAmount, sTime, sAppName, "09", sTransId);
             if (!bResult)
@@ -1761,14 +1773,11 @@ namespace FenteVia
                 TopmostTimer.Stop();
                 this.wpfMessageBox.gsMessage = "登记POS收款记录失败";
                 this.wpfMessageBox.ShowDialog();
+                this.StartTopTimer();
                 return;
             }
 
             TransAction transAction = new TransAction();
-            if (GlobalValues.IsTranRunning)
-            {
-                return;
-            }
 
             waitingBox = new WpfWaitingBox();
             waitingBox.Show();

@@ -73,6 +73,9 @@ namespace FenteVia
         //定时器
         private void processWaitingToCloseWindow(object sender, EventArgs e)
         {
+            //计数只在界面线程上改，关闭时的复位不会被后台线程覆盖
+            giWaitingTime--;
+            int iWaitingTime = giWaitingTime;
             backgroundThread = new Thread(() =>
             {
                 ShowTime st = new ShowTime
@@ -93,8 +96,7 @@ namespace FenteVia
                         }
                     }
                 );
-                giWaitingTime--;
-                tbWaitingTime.Dispatcher.Invoke(st, giWaitingTime);
+                tbWaitingTime.Dispatcher.Invoke(st, iWaitingTime);
             });
             backgroundThread.IsBackground = true;
             backgroundThread.Start();

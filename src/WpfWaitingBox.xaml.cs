@@ -55,7 +55,11 @@ namespace FenteVia
             //通知后台线程，交易结束
             GlobalValues.IsTranRunning = false;
 
-            TopmostTimer.Stop();
+            //Loaded 之前就关闭时定时器还没建立
+            if (TopmostTimer != null)
+            {
+                TopmostTimer.Stop();
+            }
         }
     }
 }

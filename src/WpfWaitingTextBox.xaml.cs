@@ -38,7 +38,11 @@ namespace FenteVia
         private void Window_Closed(object sender, EventArgs e)
         {
             System.Diagnostics.Debug.WriteLine("等待窗口关闭");
-            TopmostTimer.Stop();
+            //Loaded 之前就关闭时定时器还没建立
+            if (TopmostTimer != null)
+            {
+                TopmostTimer.Stop();
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -205,7 +205,7 @@ namespace FenteVia.InsetPage
                 {
                     //响应事件
                     cbEventValue = (this.EventListStackPanel.FindName("combox_" + this.htEVList[i].EventFlag) as ComboBox);
-                    tEventValue = cbEventValue.SelectedValue.ToString().Trim();
+                    tEventValue = Convert.ToString(cbEventValue.SelectedValue).Trim();
 
                     // An event whose selected value is empty is left out of the saved list without
                     // any message.
@@ -220,7 +220,7 @@ namespace FenteVia.InsetPage
                             // suffix names its combo box and text box.
                             tActionFlag = this.htEVList[i].actionGridList[j].Tag.ToString().Trim();
                             cbActionType = (this.EventListStackPanel.FindName("combox_" + tActionFlag) as ComboBox);
-                            tActionType = cbActionType.SelectedValue.ToString().Trim();
+                            tActionType = Convert.ToString(cbActionType.SelectedValue).Trim();
 
                             tbActionValue = (this.EventListStackPanel.FindName("textBox_" + tActionFlag) as TextBox);
                             tActionValue = tbActionValue.Text.ToString().Trim();
@@ -840,7 +840,8 @@ namespace FenteVia.InsetPage
             }
             else if (e.Key == Key.System)
             {
-                sKey = "F10";
+                // With Alt held (or F10) the real key is in SystemKey; Alt alone gives no key name.
+                sKey = e.SystemKey >= Key.LeftShift && e.SystemKey <= Key.RightAlt ? "" : e.SystemKey.ToString();
             }
             else
             {

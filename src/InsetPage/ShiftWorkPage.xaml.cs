@@ -140,8 +140,8 @@ namespace FenteVia.InsetPage
                 if ("2".Equals(shiftWorkItem.POSFlag))
                 {
                     // Scan-code POS: the grid moves up to top 460 (ptGridHeight), directly under
-                    // the main report, where the stored-value section would sit.
-                    int posGridTop1 = ptGridHeight;
+                    // the main report, when the 单品 section is not shown; else below it.
+                    int posGridTop1 = "1".Equals(shiftWorkItem.DPFlag) ? ptGridHeight + dpGridHeight : ptGridHeight;
                     posGrid.Margin = new Thickness(20, posGridTop1, 0, 20);
                 }
                 else

@@ -29,8 +29,8 @@ namespace FenteVia.cfg
                 try
                 {
                     // The file is opened with FileShare.ReadWrite so reading still works when
-                    // another handle holds it open. These readers are never disposed, so the
-                    // handle stays open while the upgrades below call Writejson on the same path.
+                    // another handle holds it open. The reader is closed once the JSON is read,
+                    // before the upgrades below call Writejson on the same path.
                     System.IO.FileStream fs = new System.IO.FileStream(jsonfile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                     System.IO.StreamReader sr = new System.IO.StreamReader(fs);
                     JsonTextReader jr = new JsonTextReader(sr);
@@ -38,6 +38,7 @@ namespace FenteVia.cfg
                     // Any parse failure, such as an empty or malformed file, is caught below and
                     // leaves jObject as an empty object, which then triggers a rebuild.
                     jObject = (JObject)JToken.ReadFrom(jr);//直接作为 JObject读取出来 
+                    jr.Close();
 
                     //  Version = 1,没有orcConfig属性，增加该属性
                     if (jObject.Property("version") != null && jObject.Property("version").Value.ToString().Equals("1"))
