@@ -1214,10 +1214,9 @@ namespace FenteVia.Tools
             {
                 return 2;
             }
-            // The JSON is serialised compact, so spaces inside values are sent as they are.
+            // The JSON is serialised compact (no line breaks; those inside values are escaped), so
+            // spaces inside values are sent as they are.
             sSendMsg = jObject.ToString(Formatting.None);
-            sSendMsg = sSendMsg.Replace("\n", "");
-            sSendMsg = sSendMsg.Replace("\r", "");
             // "POS通" from the 51 branch goes out as the "POS 通" app name.
             if (sSendMsg.Contains("POS通"))
             {
