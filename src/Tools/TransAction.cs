@@ -51,7 +51,7 @@ namespace FenteVia.Tools
         public bool downloadMerchantKey(string sTransDateTimeSend,string sQdbs)
         {
             string reqStr = "";
-            string merNo, termNo,bankFlag,checkData, transDt, randomkey,sendKey,resp, resultKey, respCkeData,respckdStr, respBankFlag,respEnKey,respEncd;
+            string merNo, termNo,checkData, transDt, randomkey,sendKey,resp, resultKey, respCkeData,respckdStr, respBankFlag,respEnKey;
             string respResult,respResultDesc, respMd5;
             string strLog = "";
             Dictionary<string, string> paylist = new Dictionary<string, string>();
@@ -148,7 +148,7 @@ namespace FenteVia.Tools
 
                         //终端密钥解密
                         Int32 irt;
-                        String sendMac, sMac;
+                        String sMac;
                         sin = new StringBuilder(respCkeData);
                         key = new StringBuilder(resultKey);
                         sout = new StringBuilder(1024);
@@ -517,9 +517,7 @@ namespace FenteVia.Tools
         public bool PayPos(StringBuilder sbAppName,StringBuilder sbTransId, StringBuilder sbTime, StringBuilder sbJsonData,string sSysNo)
         {
             int isOkResult = 0;
-            bool bret = false;
             string rtnArr = "";
-            string strLog = "";
             CommonTools.WriteLog("发起请求");
             try
             {
@@ -630,10 +628,10 @@ namespace FenteVia.Tools
         public bool Refund(MainTrans mainTrans)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, transDt, checkdata1;
+            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
             string transId, accountNo, backOrderNo, orderAmount,paymentType;
             string refundAmount,origSysNo;
-            string sendDate,sysNo;
+            string sendDate;
             string jsonStr;
             string strLog = "";
 
@@ -825,8 +823,8 @@ namespace FenteVia.Tools
         {
             CommonTools.WriteLog("\r\n");
             string transId1="", transId, dateTime, refromMerOrderNo;
-            string respCode, respMsg, appName,appTime,respOrgTraceNo;
-            string appResult,transIdChild;
+            string respCode, respMsg;
+            string transIdChild;
             string strLog = "";
             try
             {
@@ -943,9 +941,8 @@ namespace FenteVia.Tools
         public bool Query(MainTrans mainTrans)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, transDt, checkdata1;
+            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
             string transId, accountNo, paymentType;
-            string sendDate, sysNo;
             string jsonStr;
             string strLog = "";
 
@@ -1185,7 +1182,7 @@ namespace FenteVia.Tools
         public bool QueryPos(MainTrans mainTrans)
         {
             string transId1 = "",dateTime, refromMerOrderNo;
-            string respCode, respMsg, appName, appTime;
+            string respCode, respMsg;
             Int32 ir = -1;
             string strLog = "";
             CommonTools.WriteLog("\r\n");
@@ -1310,10 +1307,10 @@ namespace FenteVia.Tools
         public bool Void(MainTrans mainTrans)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, transDt, checkdata1;
+            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
             string transId, accountNo, backOrderNo, orderAmount, paymentType;
             string refundAmount,origSysNo;
-            string sendDate, sysNo;
+            string sendDate;
             string jsonStr;
             string strLog = "";
 
@@ -1507,8 +1504,8 @@ namespace FenteVia.Tools
         {
             CommonTools.WriteLog("\r\n");
             string transId1 = "", transId, dateTime, refromMerOrderNo;
-            string respCode, respMsg, appName, appTime, respOrgTraceNo;
-            string appResult, transIdChild;
+            string respCode, respMsg;
+            string transIdChild;
             string strLog = "";
             try
             {
@@ -1628,9 +1625,9 @@ namespace FenteVia.Tools
         {
             string transId1 = "62";
             CommonTools.WriteLog("\r\n");
-            string dateTime, refromMerOrderNo;
-            string respCode, respMsg, appName, appTime, respOrgTraceNo;
-            string appResult,strLog = "";
+            string dateTime;
+            string respCode, respMsg;
+            string strLog = "";
             try
             {
                 transId1 = "62";
@@ -1678,10 +1675,10 @@ namespace FenteVia.Tools
         public bool Refund(MainTrans mainTrans,string sAmt)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, transDt, checkdata1;
+            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
             string transId, accountNo, backOrderNo, orderAmount, paymentType;
             string refundAmount, origSysNo;
-            string sendDate, sysNo;
+            string sendDate;
             string jsonStr;
             string strLog = "";
 
@@ -1874,8 +1871,8 @@ namespace FenteVia.Tools
         {
             CommonTools.WriteLog("\r\n");
             string transId1 = "", transId, dateTime, refromMerOrderNo;
-            string respCode, respMsg, appName, appTime, respOrgTraceNo;
-            string appResult, transIdChild;
+            string respCode, respMsg;
+            string transIdChild;
             string strLog = "";
             try
             {
