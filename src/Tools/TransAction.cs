@@ -140,8 +140,6 @@ namespace FenteVia.Tools
                     }
                     if(respckdStr!=null && "00".Equals(respckdStr))
                     {
-                        Dictionary<string, string> paydowlist = new Dictionary<string, string>();
-
                         StringBuilder sin;
                         StringBuilder key;
                         StringBuilder sout;
@@ -628,9 +626,7 @@ namespace FenteVia.Tools
         public bool Refund(MainTrans mainTrans)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
-            string transId, accountNo, backOrderNo, orderAmount,paymentType;
-            string refundAmount,origSysNo;
+            string merNo, termNo, termKey, checkData, checkdata1;
             string sendDate;
             string jsonStr;
             string strLog = "";
@@ -639,17 +635,8 @@ namespace FenteVia.Tools
             CommonTools.WriteLog("\r\n");
             try
             {
-                transId = mainTrans.transId;
-                accountNo = mainTrans.accountNo;
                 merNo = mainTrans.merNo;
                 termNo = mainTrans.termNo;
-                bankFlag = mainTrans.bankFlag;
-                backOrderNo = mainTrans.backOrderNo;
-                orderAmount = mainTrans.orderAmount;
-                refundAmount = mainTrans.refundAmount;
-                paymentType = mainTrans.paymentType;
-
-                origSysNo = mainTrans.origSysNo;
 
                 termKey = DBManage.GetTermKey(mainTrans.merNo,mainTrans.termNo);
                 if("".Equals(termKey))
@@ -822,7 +809,7 @@ namespace FenteVia.Tools
         public bool RefundPos(MainTrans mainTrans)
         {
             CommonTools.WriteLog("\r\n");
-            string transId1="", transId, dateTime, refromMerOrderNo;
+            string transId1="", dateTime, refromMerOrderNo;
             string respCode, respMsg;
             string transIdChild;
             string strLog = "";
@@ -858,8 +845,6 @@ namespace FenteVia.Tools
                     gsMessage = strLog;
                     return false;
                 }
-
-                transId = mainTrans.transId;
 
                 string sJosnDate = Json.ToString(Formatting.None);
                 StringBuilder sb = new StringBuilder(mainTrans.appNameId);
@@ -942,7 +927,6 @@ namespace FenteVia.Tools
         {
             string reqStr = "";
             string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
-            string transId, accountNo, paymentType;
             string jsonStr;
             string strLog = "";
 
@@ -950,16 +934,12 @@ namespace FenteVia.Tools
             CommonTools.WriteLog("\r\n");
 
             gsRetVal = ",,,,,,";
-            string resultSysNo = mainTrans.sysNo;
             string backCoderesult = mainTrans.backCode;
             try
             {
-                transId = mainTrans.transId;
-                accountNo = mainTrans.accountNo;
                 merNo = mainTrans.merNo;
                 termNo = mainTrans.termNo;
                 bankFlag = mainTrans.bankFlag;
-                paymentType = mainTrans.paymentType;
 
                 string backOrderNo = mainTrans.backOrderNo;
 
@@ -1307,9 +1287,7 @@ namespace FenteVia.Tools
         public bool Void(MainTrans mainTrans)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
-            string transId, accountNo, backOrderNo, orderAmount, paymentType;
-            string refundAmount,origSysNo;
+            string merNo, termNo, termKey, checkData, checkdata1;
             string sendDate;
             string jsonStr;
             string strLog = "";
@@ -1318,17 +1296,8 @@ namespace FenteVia.Tools
             CommonTools.WriteLog("\r\n");
             try
             {
-                transId = mainTrans.transId;
-                accountNo = mainTrans.accountNo;
                 merNo = mainTrans.merNo;
                 termNo = mainTrans.termNo;
-                bankFlag = mainTrans.bankFlag;
-                backOrderNo = mainTrans.backOrderNo;
-                orderAmount = mainTrans.orderAmount;
-                refundAmount = mainTrans.refundAmount;
-                paymentType = mainTrans.paymentType;
-
-                origSysNo = mainTrans.origSysNo;
 
                 termKey = DBManage.GetTermKey(mainTrans.merNo, mainTrans.termNo);
                 if ("".Equals(termKey))
@@ -1503,7 +1472,7 @@ namespace FenteVia.Tools
         public bool VoidPos(MainTrans mainTrans)
         {
             CommonTools.WriteLog("\r\n");
-            string transId1 = "", transId, dateTime, refromMerOrderNo;
+            string transId1 = "", dateTime, refromMerOrderNo;
             string respCode, respMsg;
             string transIdChild;
             string strLog = "";
@@ -1539,8 +1508,6 @@ namespace FenteVia.Tools
                     gsMessage = strLog;
                     return false;
                 }
-
-                transId = mainTrans.transId;
 
                 string sJosnDate = Json.ToString(Formatting.None);
                 StringBuilder sb = new StringBuilder(mainTrans.appNameId);
@@ -1675,9 +1642,7 @@ namespace FenteVia.Tools
         public bool Refund(MainTrans mainTrans,string sAmt)
         {
             string reqStr = "";
-            string merNo, termNo, termKey, bankFlag, checkData, checkdata1;
-            string transId, accountNo, backOrderNo, orderAmount, paymentType;
-            string refundAmount, origSysNo;
+            string merNo, termNo, termKey, checkData, checkdata1;
             string sendDate;
             string jsonStr;
             string strLog = "";
@@ -1686,17 +1651,8 @@ namespace FenteVia.Tools
             CommonTools.WriteLog("\r\n");
             try
             {
-                transId = mainTrans.transId;
-                accountNo = mainTrans.accountNo;
                 merNo = mainTrans.merNo;
                 termNo = mainTrans.termNo;
-                bankFlag = mainTrans.bankFlag;
-                backOrderNo = mainTrans.backOrderNo;
-                orderAmount = mainTrans.orderAmount;
-                refundAmount = mainTrans.refundAmount;
-                paymentType = mainTrans.paymentType;
-
-                origSysNo = mainTrans.origSysNo;
 
                 termKey = DBManage.GetTermKey(mainTrans.merNo, mainTrans.termNo);
                 if ("".Equals(termKey))
@@ -1870,7 +1826,7 @@ namespace FenteVia.Tools
         public bool RefundPos(MainTrans mainTrans,string sAmt)
         {
             CommonTools.WriteLog("\r\n");
-            string transId1 = "", transId, dateTime, refromMerOrderNo;
+            string transId1 = "", dateTime, refromMerOrderNo;
             string respCode, respMsg;
             string transIdChild;
             string strLog = "";
@@ -1914,8 +1870,6 @@ namespace FenteVia.Tools
                 {
                     Json["sType"] = "04";
                 }
-
-                transId = mainTrans.transId;
 
                 string sJosnDate = Json.ToString(Formatting.None);
                 StringBuilder sb = new StringBuilder(mainTrans.appNameId);
