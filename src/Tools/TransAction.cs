@@ -285,7 +285,7 @@ namespace FenteVia.Tools
                 StringBuilder sb1 = new StringBuilder(Encrypt.StringToHexString(CommonTools.AddZero(beforeEntryData, ' ', 16),Encoding.Default));
                 StringBuilder key = new StringBuilder(termKey);
                 StringBuilder sout = new StringBuilder(1024);
-                int ii = encryptData(sb1, key, sout);
+                encryptData(sb1, key, sout);
                 checkdata1 = sout.ToString();
                 checkData = checkdata1.Substring(0, 64).ToUpper();
 
@@ -325,7 +325,7 @@ namespace FenteVia.Tools
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
                 StringBuilder sout1 = new StringBuilder(sin.Length + 1);
-                int i1 = encryptData(sin, key, sout1);
+                encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
                 reqStr = (reqStr + json1).ToUpper();
@@ -380,7 +380,7 @@ namespace FenteVia.Tools
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
                 sout = new StringBuilder(sin.Length + 1);
-                int i = decryptData(sin, key, sout);
+                decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0","");//16进制 to utf8
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -655,7 +655,7 @@ namespace FenteVia.Tools
                 StringBuilder sb1 = new StringBuilder(Encrypt.StringToHexString(CommonTools.AddZero(beforeEntryData, ' ', 16), Encoding.Default));
                 StringBuilder key = new StringBuilder(termKey);
                 StringBuilder sout = new StringBuilder(1024);
-                int ii = encryptData(sb1, key, sout);
+                encryptData(sb1, key, sout);
                 checkdata1 = sout.ToString();
                 checkData = checkdata1.Substring(0, 64).ToUpper();
 
@@ -697,7 +697,7 @@ namespace FenteVia.Tools
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
                 StringBuilder sout1 = new StringBuilder(sin.Length + 1);
-                int i1 = encryptData(sin, key, sout1);
+                encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
                 reqStr = (reqStr + json1).ToUpper();
@@ -751,7 +751,7 @@ namespace FenteVia.Tools
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
                 sout = new StringBuilder(sin.Length + 1);
-                int i = decryptData(sin, key, sout);
+                decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -961,7 +961,7 @@ namespace FenteVia.Tools
                 StringBuilder sb1 = new StringBuilder(Encrypt.StringToHexString(CommonTools.AddZero(beforeEntryData, ' ', 16), Encoding.Default));
                 StringBuilder key = new StringBuilder(termKey);
                 StringBuilder sout = new StringBuilder(1024);
-                int ii = encryptData(sb1, key, sout);
+                encryptData(sb1, key, sout);
                 checkdata1 = sout.ToString();
                 checkData = checkdata1.Substring(0, 64).ToUpper();
 
@@ -1011,7 +1011,7 @@ namespace FenteVia.Tools
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
                 StringBuilder sout1 = new StringBuilder(sin.Length + 1);
-                int i1 = encryptData(sin, key, sout1);
+                encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
 
@@ -1068,7 +1068,7 @@ namespace FenteVia.Tools
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
                 sout = new StringBuilder(sin.Length + 1);
-                int i = decryptData(sin, key, sout);
+                decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -1316,7 +1316,7 @@ namespace FenteVia.Tools
                 StringBuilder sb1 = new StringBuilder(Encrypt.StringToHexString(CommonTools.AddZero(beforeEntryData, ' ', 16), Encoding.Default));
                 StringBuilder key = new StringBuilder(termKey);
                 StringBuilder sout = new StringBuilder(1024);
-                int ii = encryptData(sb1, key, sout);
+                encryptData(sb1, key, sout);
                 checkdata1 = sout.ToString();
                 checkData = checkdata1.Substring(0, 64).ToUpper();
 
@@ -1358,7 +1358,7 @@ namespace FenteVia.Tools
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
                 StringBuilder sout1 = new StringBuilder(sin.Length + 1);
-                int i1 = encryptData(sin, key, sout1);
+                encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
                 reqStr = (reqStr + json1).ToUpper();
@@ -1412,7 +1412,7 @@ namespace FenteVia.Tools
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
                 sout = new StringBuilder(sin.Length + 1);
-                int i = decryptData(sin, key, sout);
+                decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
@@ -1671,7 +1671,7 @@ namespace FenteVia.Tools
                 StringBuilder sb1 = new StringBuilder(Encrypt.StringToHexString(CommonTools.AddZero(beforeEntryData, ' ', 16), Encoding.Default));
                 StringBuilder key = new StringBuilder(termKey);
                 StringBuilder sout = new StringBuilder(1024);
-                int ii = encryptData(sb1, key, sout);
+                encryptData(sb1, key, sout);
                 checkdata1 = sout.ToString();
                 checkData = checkdata1.Substring(0, 64).ToUpper();
 
@@ -1713,7 +1713,7 @@ namespace FenteVia.Tools
                 StringBuilder sin = new StringBuilder(Encrypt.StringToHexString(jsonStr, Encoding.Default));
                 key = new StringBuilder(termKey);
                 StringBuilder sout1 = new StringBuilder(sin.Length + 1);
-                int i1 = encryptData(sin, key, sout1);
+                encryptData(sin, key, sout1);
                 string json1 = sout1.ToString();
 
                 reqStr = (reqStr + json1).ToUpper();
@@ -1767,7 +1767,7 @@ namespace FenteVia.Tools
                 sin = new StringBuilder(enJson);
                 key = new StringBuilder(termKey);
                 sout = new StringBuilder(sin.Length + 1);
-                int i = decryptData(sin, key, sout);
+                decryptData(sin, key, sout);
                 enJson = sout.ToString();
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
                 enJson = Encrypt.HexStringToString(enJson, Encoding.Default).Replace("\0", "");//16进制 to utf8
