@@ -52,7 +52,7 @@ namespace FenteVia.Tools
         {
             string reqStr = "";
             string merNo, termNo,checkData, transDt, randomkey,sendKey,resp, resultKey, respCkeData,respckdStr, respBankFlag,respEnKey;
-            string respResult,respResultDesc, respMd5;
+            string respMerNo,respTermNo, respMd5;
             string strLog = "";
             Dictionary<string, string> paylist = new Dictionary<string, string>();
             CommonTools.WriteLog("\r\n");
@@ -121,16 +121,16 @@ namespace FenteVia.Tools
                 }
                 else
                 {
-                    respResult = CommonTools.MySubString(resp, 8, 38).Trim();
-                    respResultDesc = CommonTools.MySubString(resp, 38, 58).Trim();
+                    respMerNo = CommonTools.MySubString(resp, 8, 38).Trim();
+                    respTermNo = CommonTools.MySubString(resp, 38, 58).Trim();
                     respBankFlag = CommonTools.MySubString(resp, 58, 61).Trim();
                     respMd5 = CommonTools.MySubString(resp, 61, 125).Trim();
                     respckdStr = CommonTools.MySubString(resp, 125, 127).Trim();
                     respCkeData = CommonTools.MySubString(resp, 127, 191).Trim();
                     respEnKey = CommonTools.MySubString(resp, 191, 205).Trim();
 
-                    resultKey = SendKeyCreate(respResult, respResultDesc, GlobalValues.SerialNo, respEnKey, randomkey);
-                    checkData = Encrypt.GetMD5(respResult + respResultDesc + resultKey).ToUpper();
+                    resultKey = SendKeyCreate(respMerNo, respTermNo, GlobalValues.SerialNo, respEnKey, randomkey);
+                    checkData = Encrypt.GetMD5(respMerNo + respTermNo + resultKey).ToUpper();
                     if (!checkData.Equals(respMd5))
                     {
                         strLog += "返回密钥校验失败！";
@@ -162,7 +162,7 @@ namespace FenteVia.Tools
                         }
                         string respMerName = CommonTools.MySubString(resp, 205, 305).Trim();
                         respMerName = Encrypt.HexStringToString(respMerName, Encoding.Default);
-                        if(dbmanage.UpdateTermKey(respMerName,respResult, respResultDesc, sMac, respBankFlag))
+                        if(dbmanage.UpdateTermKey(respMerName,respMerNo, respTermNo, sMac, respBankFlag))
                         {
                             strLog += "密钥下载成功！";
                             CommonTools.WriteLog(strLog);
