@@ -146,13 +146,13 @@ namespace FenteVia.Tools
 
                         //终端密钥解密
                         Int32 irt;
-                        String sMac;
+                        String sTermKey;
                         sin = new StringBuilder(respCkeData);
                         key = new StringBuilder(resultKey);
                         sout = new StringBuilder(1024);
                         irt = decryptData(sin, key, sout);
-                        sMac = sout.ToString();
-                        sMac = Encrypt.HexStringToString(sMac, Encoding.UTF8);//16进制 to utf8
+                        sTermKey = sout.ToString();
+                        sTermKey = Encrypt.HexStringToString(sTermKey, Encoding.UTF8);//16进制 to utf8
                         if (irt != 0)
                         {
                             strLog += "终端密钥解密失败！";
@@ -162,7 +162,7 @@ namespace FenteVia.Tools
                         }
                         string respMerName = CommonTools.MySubString(resp, 205, 305).Trim();
                         respMerName = Encrypt.HexStringToString(respMerName, Encoding.Default);
-                        if(dbmanage.UpdateTermKey(respMerName,respMerNo, respTermNo, sMac, respBankFlag))
+                        if(dbmanage.UpdateTermKey(respMerName,respMerNo, respTermNo, sTermKey, respBankFlag))
                         {
                             strLog += "密钥下载成功！";
                             CommonTools.WriteLog(strLog);
@@ -172,12 +172,12 @@ namespace FenteVia.Tools
                             {
                                 GlobalValues.MerNa = respMerName;
                                 GlobalValues.BankFlag = respBankFlag;
-                                GlobalValues.TermKey = sMac;
+                                GlobalValues.TermKey = sTermKey;
                             }else
                             {
                                 GlobalValues.MerNaDp = respMerName;
                                 GlobalValues.BankFlagDp = respBankFlag;
-                                GlobalValues.TermKeyDp = sMac;
+                                GlobalValues.TermKeyDp = sTermKey;
                             }
                             return true;
                         }else
