@@ -581,7 +581,7 @@ namespace FenteVia.Tools
             string strActivityName = "单品营销";
 
             int igtLen;
-            long lgsLen=0;
+            long lTotalAmount=0;
             JObject Json = new JObject();
             if (!GlobalValues.isOpenDanPin)
             {
@@ -599,7 +599,7 @@ namespace FenteVia.Tools
                 {
                     if (GoodsCurrent.goodsCurrentList[i].sum > 0)
                     {
-                        lgsLen += GoodsCurrent.goodsCurrentList[i].sum * int.Parse(GoodsCurrent.goodsCurrentList[i].price);
+                        lTotalAmount += GoodsCurrent.goodsCurrentList[i].sum * int.Parse(GoodsCurrent.goodsCurrentList[i].price);
                         goodsList = new JObject();
                         goodsList["id"] = GoodsCurrent.goodsCurrentList[i].goodsId;
                         goodsList["name"] = GoodsCurrent.goodsCurrentList[i].goodsName;
@@ -611,11 +611,11 @@ namespace FenteVia.Tools
                     }
                 }
                 goodsJson["title"] = strActivityName;
-                goodsJson["amount"] = lgsLen.ToString();
+                goodsJson["amount"] = lTotalAmount.ToString();
                 Json["orderInfo"] = goodsJson;
                 Json["goodsInfo"] = goodsInfo;
 
-                DBManage.InsertOrderInfo(sSysNo, sSendDate, strActivityName, lgsLen.ToString());
+                DBManage.InsertOrderInfo(sSysNo, sSendDate, strActivityName, lTotalAmount.ToString());
             }
             return Json;           
         }
