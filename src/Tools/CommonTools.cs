@@ -739,8 +739,6 @@ namespace FenteVia.Tools
                 Canvas.SetTop(ticket.tbRemark, curHeight);
                 //修改备注文字div长度
 
-                Window win = Window.GetWindow(ticket);
-
                 // Measure and Arrange at the control's current actual size so the new positions
                 // and texts are laid out before the visual is sent to the printer.
                 ticket.printArea.Measure(new System.Windows.Size(ticket.printArea.ActualWidth, ticket.printArea.ActualHeight));
@@ -867,8 +865,6 @@ namespace FenteVia.Tools
             curHeight = curHeight + GlobalValues.iLineHeight;
             Canvas.SetTop(ticket.tbBz, curHeight);
 
-
-            Window win = Window.GetWindow(ticket);
 
             ticket.printArea.Measure(new System.Windows.Size(ticket.printArea.ActualWidth, ticket.printArea.ActualHeight));
             ticket.printArea.Arrange(new Rect(new System.Windows.Size(ticket.printArea.ActualWidth, ticket.printArea.ActualHeight)));
@@ -1450,8 +1446,6 @@ namespace FenteVia.Tools
                 ticket.postbBz.Visibility = Visibility.Hidden;
             }
 
-            Window win = Window.GetWindow(ticket);
-
             ticket.printArea.Measure(new System.Windows.Size(ticket.printArea.ActualWidth, ticket.printArea.ActualHeight));
             ticket.printArea.Arrange(new Rect(new System.Windows.Size(ticket.printArea.ActualWidth, ticket.printArea.ActualHeight)));
 
@@ -1494,7 +1488,6 @@ namespace FenteVia.Tools
         /// <returns></returns>
         public static void InputNumber(object sender, KeyEventArgs e)
         {
-            System.Windows.Forms.TextBox tb = sender as System.Windows.Forms.TextBox;
             // Both decimal point keys are always rejected here, so only whole numbers can be
             // typed.
             if (e.Key == Key.OemPeriod || e.Key == Key.Decimal)
@@ -1532,7 +1525,6 @@ namespace FenteVia.Tools
             char[] charOfString = stringToSub.ToCharArray();
             StringBuilder bsubString = new StringBuilder();
             int iLength = 0;
-            int iByteCount = 0;
 
             for (int i = 0; i < charOfString.Length; i++)
             {
