@@ -135,8 +135,7 @@ namespace FenteVia.Tools
         {
             // The invariant culture keeps formats such as yyyyMMdd in Western digits and a fixed
             // calendar whatever the system locale.
-            string retDt = DateTime.Now.ToString(sFmt, System.Globalization.DateTimeFormatInfo.InvariantInfo);
-            return retDt;
+            return DateTime.Now.ToString(sFmt, System.Globalization.DateTimeFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -348,7 +347,6 @@ namespace FenteVia.Tools
         public static string MySubString(string s, int iStart, int iEnd)
         {
             int iCursor;
-            string sRet = null;
             if (s == null) return "";
             iCursor = 0;
             // Works on GBK bytes, so the range [iStart, iEnd) counts a Chinese character as two
@@ -366,8 +364,7 @@ namespace FenteVia.Tools
                     iCursor++;
                 }
             }
-            sRet = System.Text.Encoding.GetEncoding("GBK").GetString(newBy);
-            return sRet;
+            return System.Text.Encoding.GetEncoding("GBK").GetString(newBy);
         }
 
         /// <summary>
@@ -454,9 +451,7 @@ namespace FenteVia.Tools
             using (BinaryReader br = new BinaryReader(System.IO.File.Open(path, FileMode.Open)))
             {
                 FileInfo fi = new FileInfo(path);
-                int bytelength = (int)fi.Length;
-                byte[] data = new byte[bytelength];
-                data = br.ReadBytes((int)fi.Length);
+                byte[] data = br.ReadBytes((int)fi.Length);
                 br.Dispose();
                 br.Close();
 
@@ -513,8 +508,7 @@ namespace FenteVia.Tools
             // Uses only the first 8 characters. For example, "20160712" gives "2016-07-12", and an
             // empty string gives "".
             if (sDt.Equals("")) return "";
-            string nstrDt = sDt.Substring(0, 4) + "-" + sDt.Substring(4, 2) + "-" + sDt.Substring(6, 2);
-            return nstrDt;
+            return sDt.Substring(0, 4) + "-" + sDt.Substring(4, 2) + "-" + sDt.Substring(6, 2);
         }
 
         /// <summary>
@@ -525,12 +519,10 @@ namespace FenteVia.Tools
         /// <returns></returns>
         public static string delSplitFromDt(string sDt, char splitChar)
         {
-            string nstrDt;
             // Joins the first three parts and drops the rest. For example, "2016-07-12" with '-'
             // gives "20160712". Fewer than three parts throws.
             string[] sSplitDt = sDt.Split(splitChar);
-            nstrDt = sSplitDt[0] + sSplitDt[1] + sSplitDt[2];
-            return nstrDt;
+            return sSplitDt[0] + sSplitDt[1] + sSplitDt[2];
         }
 
         /// <summary>
