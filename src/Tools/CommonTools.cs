@@ -1728,7 +1728,7 @@ namespace FenteVia.Tools
                 {
                     // On a read failure an empty JObject is returned and nothing is cached, so the
                     // next call tries the file again.
-                    Console.WriteLine("ex:" + ex.Message.ToString());
+                    Console.WriteLine("ex:" + ex.Message);
                 }
             }
             return result;
@@ -1762,7 +1762,7 @@ namespace FenteVia.Tools
             }
             catch (Exception ex)
             {
-                WriteErrorLog("ex:" + ex.Message.ToString());
+                WriteErrorLog("ex:" + ex.Message);
                 return false;
             }
 
