@@ -75,9 +75,9 @@ namespace FenteVia.Tools
 
                 // One file per day, named Log_yyyyMMdd.txt in the log folder. The date uses
                 // invariant digits.
-                string curDt = string.Format("{0}\\log\\Log_{1}.txt", GlobalValues.AppPath, getDt("yyyyMMdd"));
+                string logFile = string.Format("{0}\\log\\Log_{1}.txt", GlobalValues.AppPath, getDt("yyyyMMdd"));
 
-                FileStream fs = new FileStream(curDt, FileMode.Append);
+                FileStream fs = new FileStream(logFile, FileMode.Append);
                 if (sLog.Length > 0)
                 {
                     // A bare line break is written without a timestamp. An empty message also
@@ -112,8 +112,8 @@ namespace FenteVia.Tools
             }
             // Error logs go to a separate daily ErrorLog_yyyyMMdd.txt file in the same GB2312
             // format. They are always written, regardless of the log mode.
-            string curDt = string.Format("{0}\\log\\ErrorLog_{1}.txt", GlobalValues.AppPath, getDt("yyyyMMdd"));
-            FileStream fs = new FileStream(curDt, FileMode.Append);
+            string logFile = string.Format("{0}\\log\\ErrorLog_{1}.txt", GlobalValues.AppPath, getDt("yyyyMMdd"));
+            FileStream fs = new FileStream(logFile, FileMode.Append);
             if (sLog.Length > 0)
             {
                 sLog = DateTime.Now.ToString() + " " + sLog + "\r\n";
