@@ -281,7 +281,6 @@ namespace FenteVia
 
         private void tbAmount_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            int iCursor = tbAmount.SelectionStart;
             gbProcessAmountKey = false;
 
             switch (e.Key)
