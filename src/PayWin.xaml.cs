@@ -532,7 +532,7 @@ namespace FenteVia
                 return;
             }
 
-            String sQrcode = tbQrCode.Text.ToString().Trim();
+            String sQrcode = tbQrCode.Text.Trim();
             if (sQrcode.Length <= 0)
             {
                 tbMsg.Text = "请输入付款码";
