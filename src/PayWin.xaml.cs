@@ -38,25 +38,25 @@ namespace FenteVia
             CommonTools.WriteLog("PayWin show sAmount: " + sAmount);
             this.lbTitle.Content = "好易联云收银 " + GlobalValues.TermVer;
 
-            string sTemp = GlobalValues.MerNa;
-            if (sTemp != null && !"".Equals(sTemp) && sTemp.Length >= 1 && GlobalValues.isShowMerna)
+            string sMerNa = GlobalValues.MerNa;
+            if (sMerNa != null && !"".Equals(sMerNa) && sMerNa.Length >= 1 && GlobalValues.isShowMerna)
             {
-                this.tbNaTitle.Text = sTemp;
+                this.tbNaTitle.Text = sMerNa;
 
                 // The merchant name font shrinks as the name gets longer: under 15 characters use
                 // 15 pt, under 25 use 12 pt, under 31 use 10 pt, and longer names use 9 pt. The
                 // top margin is adjusted with each size to keep the text centred.
-                if (sTemp.Length < 15)
+                if (sMerNa.Length < 15)
                 {
                     this.lbNaTitle.FontSize = 15;
                     lbNaTitle.Margin = new Thickness(195, 10, 0, 0);
                 }
-                else if (sTemp.Length < 25)
+                else if (sMerNa.Length < 25)
                 {
                     this.lbNaTitle.FontSize = 12;
                     lbNaTitle.Margin = new Thickness(195, 15, 0, 0);
                 }
-                else if (sTemp.Length < 31)
+                else if (sMerNa.Length < 31)
                 {
                     this.lbNaTitle.FontSize = 10;
                     lbNaTitle.Margin = new Thickness(195, 18, 0, 0);
@@ -376,7 +376,7 @@ namespace FenteVia
 
         private void processAmountKey(object sender, KeyEventArgs e)
         {
-            String sueSt = "";
+            String sDigit = "";
             DateTime dtKeyUp = DateTime.Now;
             TimeSpan ts = dtKeyUp.Subtract(dtKeyDown);
             int iCursor = 0;
@@ -394,8 +394,8 @@ namespace FenteVia
             {
                 // The character is taken from the end of the key name. For example, "D7" and
                 // "NumPad7" both give "7".
-                sueSt = e.Key.ToString().Substring(e.Key.ToString().Length - 1);
-                tbAmount.Text = tbAmount.Text.Insert(iCursor, sueSt);
+                sDigit = e.Key.ToString().Substring(e.Key.ToString().Length - 1);
+                tbAmount.Text = tbAmount.Text.Insert(iCursor, sDigit);
                 tbAmount.Select(iCursor + 1, 0);
             }
             else if (e.Key == Key.OemPeriod || e.Key == Key.Decimal)
@@ -715,16 +715,16 @@ namespace FenteVia
                 {
                     waitingTextBox.Close();
 
-                    String[] iSplit = sRetVal.Split(',');
+                    String[] sReturn = sRetVal.Split(',');
                     // Field 4 is an amount in cents. An empty value is treated as 0 so that
                     // Convert.ToDecimal does not throw.
-                    if ("".Equals(iSplit[4]))
+                    if ("".Equals(sReturn[4]))
                     {
-                        iSplit[4] = "0";
+                        sReturn[4] = "0";
                     }
                     // For example, "1250" / 100 gives 12.50, formatted with the current culture's
                     // currency symbol.
-                    String sAmount = String.Format("{0:C2}", Convert.ToDecimal(iSplit[4]) / 100);
+                    String sAmount = String.Format("{0:C2}", Convert.ToDecimal(sReturn[4]) / 100);
                     if (bResult)
                     {
                         if (GlobalValues.isPrintTicket)
@@ -745,7 +745,7 @@ namespace FenteVia
 
                         // Field 2 selects the payment type label and field 0 selects the status
                         // text, both looked up through DBManage.
-                        this.wpfMessageBox.gsMessage = "[ " + DBManage.GetPaymentType(iSplit[2]) + " ] 收款" + DBManage.GetStatusDes(iSplit[0]) + " " + sAmount + " 元";
+                        this.wpfMessageBox.gsMessage = "[ " + DBManage.GetPaymentType(sReturn[2]) + " ] 收款" + DBManage.GetStatusDes(sReturn[0]) + " " + sAmount + " 元";
                         this.wpfMessageBox.ShowDialog();
                         gsPaySuccessFlag = true;
                     }
@@ -1062,14 +1062,14 @@ namespace FenteVia
 
         private void processQrcodeKey(object sender, KeyEventArgs e)
         {
-            String sueSt = "";
+            String sDigit = "";
             int iCursor = 0;
 
             iCursor = tbQrCode.SelectionStart;
             if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
             {
-                sueSt = e.Key.ToString().Substring(e.Key.ToString().Length - 1);
-                tbQrCode.Text = tbQrCode.Text.Insert(iCursor, sueSt);
+                sDigit = e.Key.ToString().Substring(e.Key.ToString().Length - 1);
+                tbQrCode.Text = tbQrCode.Text.Insert(iCursor, sDigit);
                 tbQrCode.Select(iCursor + 1, 0);
             }
             else if (e.Key == Key.Right)
