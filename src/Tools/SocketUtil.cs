@@ -57,21 +57,18 @@ namespace FenteVia.Tools
         {
             byte[] SendData = Encoding.UTF8.GetBytes(sSend);
 
-            int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
+            socket.Send(SendData, SendData.Length, SocketFlags.None);
 
             RecvBuffer buffer = new RecvBuffer();
             byte[] AcceptMsgBytes = new byte[1024];
             int nDataSize = 1;
-            string strRet = "";
             while (nDataSize > 0)
             {
                 nDataSize = socket.Receive(AcceptMsgBytes, AcceptMsgBytes.Length, SocketFlags.None);
                 buffer.Append(AcceptMsgBytes, nDataSize);
             }
             // Decoded once at the end, so a two-byte character split across two reads stays whole.
-            strRet = Encoding.GetEncoding("GBK").GetString(buffer.Buffer, 0, buffer.DataSize);
-
-            return strRet;
+            return Encoding.GetEncoding("GBK").GetString(buffer.Buffer, 0, buffer.DataSize);
         }
 
         public static Socket CreateTcpConn(string TcpAddress, string TcpPort, string sTimeout)
@@ -125,7 +122,7 @@ namespace FenteVia.Tools
 
             try
             {
-                int nSentSize = socket.Send(SendData, SendData.Length, SocketFlags.None);
+                socket.Send(SendData, SendData.Length, SocketFlags.None);
 
                 while (nDataSize > 0)
                 {
