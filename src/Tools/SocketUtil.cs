@@ -30,10 +30,10 @@ namespace FenteVia.Tools
                     ipAddress = aipAddress.First(a => a.AddressFamily == AddressFamily.InterNetwork);
                 }
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                int useridint = int.Parse(TcpPort.ToString().Trim());
+                int iPort = int.Parse(TcpPort.ToString().Trim());
                 // Reads wait at most 60 s before they throw.
                 socket.ReceiveTimeout = 60000;
-                socket.Connect(new IPEndPoint(ipAddress, useridint));
+                socket.Connect(new IPEndPoint(ipAddress, iPort));
     
                 return socket;
             }
@@ -88,10 +88,10 @@ namespace FenteVia.Tools
                 // sTimeout is in seconds; for example, "30" gives a receive timeout of 30000 ms.
                 int iTi = int.Parse(sTimeout) * 1000;
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                int useridint = int.Parse(TcpPort.ToString().Trim());
+                int iPort = int.Parse(TcpPort.ToString().Trim());
                 socket.ReceiveTimeout = iTi;
                 socket.SendTimeout = 30*1000;  
-                socket.Connect(new IPEndPoint(ipAddress, useridint));
+                socket.Connect(new IPEndPoint(ipAddress, iPort));
 
                 return socket;
             }
