@@ -170,7 +170,7 @@ namespace FenteVia.Tools
 
             // Both ports run at 2400 baud, 8N1, with no handshake; only the agent port gets the
             // receive handler.
-            agantPort = new SerialPort("COM" + agantComNo.ToString());
+            agantPort = new SerialPort("COM" + agantComNo);
             agantPort.BaudRate = 2400;
             agantPort.Parity = Parity.None;
             agantPort.StopBits = StopBits.One;
@@ -178,7 +178,7 @@ namespace FenteVia.Tools
             agantPort.Handshake = Handshake.None;
             agantPort.DataReceived += DataReceivedHandler;
 
-            customerPort = new SerialPort("COM" + customerComNo.ToString());
+            customerPort = new SerialPort("COM" + customerComNo);
             customerPort.BaudRate = 2400;
             customerPort.Parity = Parity.None;
             customerPort.StopBits = StopBits.One;

@@ -30,7 +30,7 @@ namespace FenteVia.Tools
                     ipAddress = aipAddress.First(a => a.AddressFamily == AddressFamily.InterNetwork);
                 }
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                int iPort = int.Parse(TcpPort.ToString().Trim());
+                int iPort = int.Parse(TcpPort.Trim());
                 // Reads wait at most 60 s before they throw.
                 socket.ReceiveTimeout = 60000;
                 socket.Connect(new IPEndPoint(ipAddress, iPort));
@@ -88,7 +88,7 @@ namespace FenteVia.Tools
                 // sTimeout is in seconds; for example, "30" gives a receive timeout of 30000 ms.
                 int iTi = int.Parse(sTimeout) * 1000;
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                int iPort = int.Parse(TcpPort.ToString().Trim());
+                int iPort = int.Parse(TcpPort.Trim());
                 socket.ReceiveTimeout = iTi;
                 socket.SendTimeout = 30*1000;  
                 socket.Connect(new IPEndPoint(ipAddress, iPort));
