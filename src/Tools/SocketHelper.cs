@@ -86,7 +86,6 @@ namespace FenteVia.Tools
         /// </summary>
         public string StartSocketHelper()
         {
-            string ret = "";
             initData();
             StopSocketHelper();
             lock (SynObject)
@@ -94,8 +93,7 @@ namespace FenteVia.Tools
                 StartFlag = true;
             }
            
-            ret = OpenSocket();
-            return ret;
+            return OpenSocket();
         }
         /// <summary>
         /// Closes and disposes each port in turn; if a port throws, it logs the error, still closes
