@@ -253,8 +253,8 @@ namespace FenteVia.Tools
         private void dealData(string data)
         {
             CommonTools.WriteLog("com data:" + data);
-            byte[] ss = System.Text.Encoding.Default.GetBytes(data);
-            string sdata = Encrypt.BytesToHex(ss);
+            byte[] dataBytes = System.Text.Encoding.Default.GetBytes(data);
+            string sdata = Encrypt.BytesToHex(dataBytes);
 
             // Fewer than 8 hex characters means under 4 bytes, which is too short to hold any
             // marker plus an amount.
