@@ -610,7 +610,7 @@ namespace FenteVia.Tools
             string refNo = "";
             string qrcode = "";
             string stradeType = "";
-            string transAppId = "";
+            string transAppName = "";
             string transName = "";
 
             String ssAppName;//数据包内AppName
@@ -644,14 +644,14 @@ namespace FenteVia.Tools
             stradeType = getJsonObjectValue(JInput, "sType");
             if ("01".Equals(appname))
             {
-                transAppId = "银行卡收款";
+                transAppName = "银行卡收款";
                 if ("03".Equals(transid))
                 {
                     // In version V31 of the bank card app, several transactions are addressed to
                     // the shared resources app name instead.
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
                     transName = "交易明细";
                     // When neither a trace number nor an order number is given, the detail query
@@ -662,7 +662,7 @@ namespace FenteVia.Tools
                         if ("".Equals(merchantOrderNo))
                         {
                             traceNo = "000000";
-                            jObject["appName"] = transAppId;
+                            jObject["appName"] = transAppName;
                             jObject["transId"] = transName;
                             jitem["traceNo"] = traceNo;
                             jitem["appId"] = GlobalValues.appid;
@@ -670,7 +670,7 @@ namespace FenteVia.Tools
                         }
                         else
                         {
-                            jObject["appName"] = transAppId;
+                            jObject["appName"] = transAppName;
                             jObject["transId"] = transName;
                             jitem["appId"] = GlobalValues.appid;
                             jitem["extOrderNo"] = merchantOrderNo;
@@ -682,7 +682,7 @@ namespace FenteVia.Tools
                         // Trace numbers are left-padded to six digits, for example "123" becomes
                         // "000123". Longer values are sent unchanged.
                         traceNo = traceNo.PadLeft(6, '0');
-                        jObject["appName"] = transAppId;
+                        jObject["appName"] = transAppName;
                         jObject["transId"] = transName;
                         jitem["traceNo"] = traceNo;
                         jitem["appId"] = GlobalValues.appid;
@@ -693,14 +693,14 @@ namespace FenteVia.Tools
                 else if ("21".Equals(transid))
                 {
                     transName = "余额查询";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
                 else if ("31".Equals(transid))
                 {
                     transName = "消费";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -710,10 +710,10 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
                     transName = "撤销";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     // An empty original trace number pads to "000000".
                     traceNo = traceNo.PadLeft(6, '0');
@@ -725,10 +725,10 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
                     transName = "退货";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -739,7 +739,7 @@ namespace FenteVia.Tools
                 else if ("51".Equals(transid))
                 {
                     transName = "扫码消费";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -752,7 +752,7 @@ namespace FenteVia.Tools
                 else if ("52".Equals(transid))
                 {
                     transName = "扫码撤销";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     traceNo = traceNo.PadLeft(6, '0');
                     jitem["appId"] = GlobalValues.appid;
@@ -762,7 +762,7 @@ namespace FenteVia.Tools
                 else if ("54".Equals(transid))
                 {
                     transName = "扫码退货";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -774,9 +774,9 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = "签到";
                     jitem["appId"] = GlobalValues.appid;
                 }
@@ -785,10 +785,10 @@ namespace FenteVia.Tools
                     transName = "结算";
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                         transName = "换班";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
@@ -796,9 +796,9 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.yhkver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = "结算重打印";
                     jitem["appId"] = GlobalValues.appid;
                 }
@@ -949,7 +949,7 @@ namespace FenteVia.Tools
             }
             else if ("04".Equals(appname))
             {
-                transAppId = "银网扫码";
+                transAppName = "银网扫码";
                 if ("03".Equals(transid))
                 {
                     transName = "查询";
@@ -971,7 +971,7 @@ namespace FenteVia.Tools
                         jitem["traceNo"] = traceNo;
                         jitem["extOrderNo"] = merchantOrderNo;
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["isNeedPrintReceipt"] = "false";
@@ -986,14 +986,14 @@ namespace FenteVia.Tools
                     {
                         jitem["qrcode"] = qrcode;
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                 }
                 else if ("52".Equals(transid))
                 {
                     transName = "撤销";
                     jObject["transId"] = transName;
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     traceNo = traceNo.PadLeft(6, '0');
                     jitem["appId"] = GlobalValues.appid;
                     jitem["orgTraceNo"] = traceNo;
@@ -1002,7 +1002,7 @@ namespace FenteVia.Tools
                 else if ("54".Equals(transid))
                 {
                     transName = "退货";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -1012,41 +1012,41 @@ namespace FenteVia.Tools
                 else if ("61".Equals(transid))
                 {
                     transName = "签到";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
                 else if ("62".Equals(transid))
                 {
                     transName = "结算";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
                 else if ("63".Equals(transid))
                 {
                     transName = "结算重打印";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
                 else if ("81".Equals(transid))
                 {
                     transName = "小票打印";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
             }
             else if ("05".Equals(appname))//POS通
             {
-                transAppId = "POS 通";
+                transAppName = "POS 通";
                 if ("03".Equals(transid))
                 {
                     transName = "交易明细";
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
                     if ("".Equals(traceNo))
                     {
@@ -1066,7 +1066,7 @@ namespace FenteVia.Tools
                         jitem["traceNo"] = traceNo;
                         jitem["extOrderNo"] = merchantOrderNo;
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["isNeedPrintReceipt"] = "false";
@@ -1086,7 +1086,7 @@ namespace FenteVia.Tools
                         jitem["tradeType"] = "manual";
                         transName = "POS通";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                 }
                 else if ("52".Equals(transid))
@@ -1097,7 +1097,7 @@ namespace FenteVia.Tools
                     // oldTraceNo.
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                         transName = "撤销";
                         jitem["orgTraceNo"] = traceNo;
                     }
@@ -1105,7 +1105,7 @@ namespace FenteVia.Tools
                     {
                         jitem["oldTraceNo"] = traceNo; 
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["extOrderNo"] = merchantOrderNo;
@@ -1114,10 +1114,10 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
                     transName = "退货";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                     jitem["amt"] = amt;
@@ -1129,9 +1129,9 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = "签到";
                     jitem["appId"] = GlobalValues.appid;
                 }
@@ -1140,10 +1140,10 @@ namespace FenteVia.Tools
                     transName = "结算";
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                         transName = "换班";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     jitem["appId"] = GlobalValues.appid;
                 }
@@ -1151,16 +1151,16 @@ namespace FenteVia.Tools
                 {
                     if ("V31".Equals(GlobalValues.postver))
                     {
-                        transAppId = "公共资源";
+                        transAppName = "公共资源";
                     }
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = "结算重打印";
                     jitem["appId"] = GlobalValues.appid;
                 }
             }
             else if ("06".Equals(appname))
             {
-                transAppId = "商盈通";
+                transAppName = "商盈通";
                 if ("31".Equals(transid))
                 {
                     transName = "消费";
@@ -1168,13 +1168,13 @@ namespace FenteVia.Tools
                     jitem["amt"] = amt;
                     jitem["extOrderNo"] = merchantOrderNo;
                     jitem["tradeType"] = "useScan";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                 }
                 else if ("32".Equals(transid))
                 {
                     transName = "消费撤销";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
                     traceNo = traceNo.PadLeft(6, '0');
                     jitem["orgTraceNo"] = traceNo;
@@ -1185,11 +1185,11 @@ namespace FenteVia.Tools
             //授权划付
             else if ("10".Equals(appname))
             {
-                transAppId = "授权划付";
+                transAppName = "授权划付";
                 if ("71".Equals(transid))
                 {
                     transName = "授权划付";
-                    jObject["appName"] = transAppId;
+                    jObject["appName"] = transAppName;
                     jObject["transId"] = transName;
 
                     // Cards are sent only when present. The hospital number and patient name are
