@@ -1395,8 +1395,7 @@ namespace FenteVia.Tools
         /// </summary>
         private int TransDataFromCSAOB(String sappname, String stransid, String stime, String sjsondata)
         {
-            int iRet = -1;
-            return iRet;
+            return -1;
         }
 
         /// <summary>
@@ -1404,8 +1403,7 @@ namespace FenteVia.Tools
         /// </summary>
         private int TransDataFromJYM(String sappname, String stransid, String stime, String sjsondata)
         {
-            int iRet = -1;
-            return iRet;
+            return -1;
         }
 
         /// <summary>
@@ -1414,8 +1412,7 @@ namespace FenteVia.Tools
         /// </summary>
         private String retMessage(String resCode, String resMsg)
         {
-            String res = "{\"resCode\":\"" + resCode + "\",\"resMsg\":\"" + resMsg + "\"}";
-            return res;
+            return "{\"resCode\":\"" + resCode + "\",\"resMsg\":\"" + resMsg + "\"}";
         }
 
         /// <summary>
