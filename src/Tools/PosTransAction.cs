@@ -1443,7 +1443,7 @@ namespace FenteVia.Tools
         /// </summary>
         private string getStrLength(String input)
         {
-            string ret = input.Length + "" ?? "";
+            string ret = input.Length + "";
             ret = ret.PadLeft(5, '0');
             return ret;
         }
