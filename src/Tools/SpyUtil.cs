@@ -27,7 +27,6 @@ namespace FenteVia.Tools
         /// only one polling thread may run at a time.
         /// </summary>
         private static StringBuilder buffer = new StringBuilder(buffer_size);
-        private static string tempStr = "";
         private static decimal tempAmount = 0;
         private IntPtr lastWindowPtr = new IntPtr(-1);
         private string selfNameSpace = "FenteVia";
