@@ -28,10 +28,6 @@ namespace FenteVia
     /// </summary>
     public partial class MainWin : Window
     {
-        //应用程序配置信息包
-
-        string gsJsonAppCfg;
-
         //消息托盘图标
         private NotifyIcon _notifyIcon;
         //托盘消息提示上下文
@@ -50,11 +46,6 @@ namespace FenteVia
         bool gbDanpin = false;
         bool gbIsHandWorkDanPin = false;
         bool gbStartHotKeyListen = true;
-
-        //keyboardEventHook类
-        KeyboardEventHook barCode = new KeyboardEventHook();
-        
-        private int testFlag = 0;
 
         /// <summary>
         /// Settings read here fill in the screen-capture area. End coordinates are forced past the
@@ -277,8 +268,6 @@ namespace FenteVia
         /// </summary>
         private void timeCycle(object sender, EventArgs e)
         {
-            testFlag++;
-            string curTime = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
             Topmost = true;
         }
 
