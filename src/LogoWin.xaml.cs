@@ -340,7 +340,7 @@ namespace FenteVia
             }
             catch (Exception ex)
             {
-                Console.WriteLine("logowin initCfgJson ex:" + ex.Message.ToString());
+                Console.WriteLine("logowin initCfgJson ex:" + ex.Message);
             }
         }
 

@@ -225,7 +225,7 @@ namespace FenteVia
             {
                 GlobalValues.manageWin.TopmostTimer.Stop();
             }
-                HotKeys.openPayWin( "", tbAmount.Text.ToString().Trim());
+                HotKeys.openPayWin( "", tbAmount.Text.Trim());
             if (GlobalValues.managewinIsOpen)
             {
                 GlobalValues.manageWin.StartTopTimer();
@@ -357,7 +357,7 @@ namespace FenteVia
             }
             catch (Exception ex)
             {
-                messageBox.gsMessage = "记录窗口坐标失败！[ " + ex.Message.ToString() + " ]";
+                messageBox.gsMessage = "记录窗口坐标失败！[ " + ex.Message + " ]";
                 messageBox.ShowDialog();
             }
             finally
@@ -496,7 +496,7 @@ namespace FenteVia
             }
             catch (Exception ex)
             {
-                messageBox.gsMessage = "获取窗口定位信息失败！[ " + ex.Message.ToString() + " ]";
+                messageBox.gsMessage = "获取窗口定位信息失败！[ " + ex.Message + " ]";
                 messageBox.ShowDialog();
             }
 
@@ -821,7 +821,7 @@ namespace FenteVia
             }
             catch (Exception ex)
             {
-                messageBox.gsMessage = "系统初始化失败！[ " + ex.Message.ToString() + " ]";
+                messageBox.gsMessage = "系统初始化失败！[ " + ex.Message + " ]";
                 messageBox.ShowDialog();
                 
             }
@@ -855,7 +855,7 @@ namespace FenteVia
             {
                 TopmostTimer.Stop();
                 KeyboardEventHook.HookEnd();
-                HotKeys.openPayWin("",  tbAmount.Text.ToString().Trim());
+                HotKeys.openPayWin("",  tbAmount.Text.Trim());
                 KeyboardEventHook.HookStart();
                 StartTopTimer();
             }
@@ -895,7 +895,7 @@ namespace FenteVia
             {
                 Console.WriteLine("捕捉到条码：" + barCode.Type.ToString() + " " + barCode.BarCode);
                 Console.WriteLine("Thread+" + Thread.CurrentThread.ManagedThreadId.ToString());
-                string amount = tbAmount.Text.ToString().Trim();
+                string amount = tbAmount.Text.Trim();
                 // Throws when the scanned code is shorter than two characters; the exception
                 // escapes the dispatcher call.
                 String code = barCode.BarCode.Substring(0, 2);
@@ -1113,7 +1113,7 @@ namespace FenteVia
             // and unique WPF name.
             string ElemetName = "Sum_" + goodsDetail.barCode;
             TextBox textsum = GlobalValues.danPinWin.gridDanPin.FindName(ElemetName) as TextBox;
-            textsum.Text = (int.Parse(textsum.Text.ToString().Trim()) + 1).ToString();
+            textsum.Text = (int.Parse(textsum.Text.Trim()) + 1).ToString();
         }
 
         /// <summary>
@@ -1208,10 +1208,10 @@ namespace FenteVia
             button1 = sender as Button;
             // The count box is found by swapping the button name's prefix, so the four prefixes
             // must match those used in AddDanPinCtl.
-            elementName = button1.Name.ToString().Replace("AddSum_", "Sum_");
+            elementName = button1.Name.Replace("AddSum_", "Sum_");
             TextBox textbox2 = GlobalValues.danPinWin.gridDanPin.FindName(elementName) as TextBox;
-            textbox2.Text = (int.Parse(textbox2.Text.ToString().Trim()) + 1).ToString();
-            tbCount.Text = (int.Parse(tbCount.Text.ToString().Trim()) + 1).ToString();
+            textbox2.Text = (int.Parse(textbox2.Text.Trim()) + 1).ToString();
+            tbCount.Text = (int.Parse(tbCount.Text.Trim()) + 1).ToString();
             Debug.WriteLine(elementName);
             Debug.WriteLine(textbox2.Text);
 
@@ -1220,7 +1220,7 @@ namespace FenteVia
             {
                 GoodsDetail detial = new GoodsDetail();
                 detial = GoodsCurrent.goodsCurrentList[i];
-                if (detial.barCode.Equals(button1.Name.ToString().Replace("AddSum_", "")))
+                if (detial.barCode.Equals(button1.Name.Replace("AddSum_", "")))
                 {
                     detial.sum = detial.sum + 1;
                     return;
@@ -1239,16 +1239,16 @@ namespace FenteVia
             int iTotSum;
             GoodsDetail delgoodsDetail = new GoodsDetail();
             Button button1 = sender as Button;
-            sgoodsId = button1.Name.ToString().Replace("DelSum_", "");
+            sgoodsId = button1.Name.Replace("DelSum_", "");
             TextBox textbox1 = GlobalValues.danPinWin.gridDanPin.FindName("Sum_" + sgoodsId) as TextBox;
 
-            sum = int.Parse(textbox1.Text.ToString().Trim());
+            sum = int.Parse(textbox1.Text.Trim());
             // A count already at zero is left alone, which stops the total from going below the
             // real count.
             if (sum > 0)
             {
                 textbox1.Text = (sum - 1).ToString();
-                tbCount.Text = (int.Parse(tbCount.Text.ToString().Trim()) - 1).ToString();
+                tbCount.Text = (int.Parse(tbCount.Text.Trim()) - 1).ToString();
                 Debug.WriteLine("Sum_" + sgoodsId);
                 Debug.WriteLine(textbox1.Text);
 
@@ -1258,7 +1258,7 @@ namespace FenteVia
                 {
                     GoodsDetail detial = new GoodsDetail();
                     detial = GoodsCurrent.goodsCurrentList[i];
-                    if (detial.barCode.Equals(button1.Name.ToString().Replace("DelSum_", "")))
+                    if (detial.barCode.Equals(button1.Name.Replace("DelSum_", "")))
                     {
                         detial.sum = detial.sum - 1;
 
@@ -1341,7 +1341,7 @@ namespace FenteVia
         {
             if (e.Key == Key.Return)
             {
-                string qrcode = tbQrcode.Text.ToString().Trim();
+                string qrcode = tbQrcode.Text.Trim();
                 //数据带入到showDanPin方法中
                 if (!"".Equals(qrcode))
                 {
