@@ -335,8 +335,7 @@ namespace FenteVia
             {
                 // On any read error GlobalValues.cfgJson keeps its earlier value and the error is
                 // only written to the console.
-                JObject cfgJson = cfg.JsonHelper.Readjson(cfgFileName, dbmanage);
-                GlobalValues.cfgJson = cfgJson;
+                GlobalValues.cfgJson = cfg.JsonHelper.Readjson(cfgFileName, dbmanage);
             }
             catch (Exception ex)
             {

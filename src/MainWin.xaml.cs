@@ -718,8 +718,7 @@ namespace FenteVia
                 }
 
                 //读取商户配置信息
-                string sClpwd = dbmanage.SeclectDB_Param("syglpwd");
-                GlobalValues.syglPwd = sClpwd;
+                GlobalValues.syglPwd = dbmanage.SeclectDB_Param("syglpwd");
 
                 string sQdbs = "0";
                 sql = string.Format("SELECT * FROM tb_merchant WHERE qdbs LIKE '{0}' ", sQdbs);
@@ -1060,7 +1059,7 @@ namespace FenteVia
             bool flag2;
             flag = false;
             flag2 = false;
-            GoodsDetail detial = new GoodsDetail();
+            GoodsDetail detial;
 
             //2016.06.21
             jCount = Goods.goodsList.Count;
@@ -1073,8 +1072,7 @@ namespace FenteVia
                     iCount = GoodsCurrent.goodsCurrentList.Count;
                     for (i = 0; i < iCount; i++)
                     {
-                        GoodsDetail curdetial = new GoodsDetail();
-                        curdetial = GoodsCurrent.goodsCurrentList[i];
+                        GoodsDetail curdetial = GoodsCurrent.goodsCurrentList[i];
                         if (sBarCode.Equals(curdetial.barCode))
                         {
                             GoodsCurrent.goodsCurrentList[i].sum += 1;
@@ -1218,8 +1216,7 @@ namespace FenteVia
             iCount = GoodsCurrent.goodsCurrentList.Count;
             for (i = 0; i < iCount; i++)
             {
-                GoodsDetail detial = new GoodsDetail();
-                detial = GoodsCurrent.goodsCurrentList[i];
+                GoodsDetail detial = GoodsCurrent.goodsCurrentList[i];
                 if (detial.barCode.Equals(button1.Name.Replace("AddSum_", "")))
                 {
                     detial.sum = detial.sum + 1;
@@ -1256,8 +1253,7 @@ namespace FenteVia
                 iCount = GoodsCurrent.goodsCurrentList.Count;
                 for (i = 0; i < iCount; i++)
                 {
-                    GoodsDetail detial = new GoodsDetail();
-                    detial = GoodsCurrent.goodsCurrentList[i];
+                    GoodsDetail detial = GoodsCurrent.goodsCurrentList[i];
                     if (detial.barCode.Equals(button1.Name.Replace("DelSum_", "")))
                     {
                         detial.sum = detial.sum - 1;
@@ -1311,8 +1307,7 @@ namespace FenteVia
             for (i = 0; i < iCount; i++)
             {
                 string barCode;
-                GoodsDetail detial = new GoodsDetail();
-                detial = GoodsCurrent.goodsCurrentList[i];
+                GoodsDetail detial = GoodsCurrent.goodsCurrentList[i];
                 barCode = detial.barCode;
 
                 GlobalValues.danPinWin.gridDanPin.UnregisterName("Name_" + barCode);
