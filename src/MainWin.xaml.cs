@@ -1055,10 +1055,10 @@ namespace FenteVia
             int iCount;
             int j;
             int jCount;
-            bool flag;
-            bool flag2;
-            flag = false;
-            flag2 = false;
+            bool bInCurrent;
+            bool bFound;
+            bInCurrent = false;
+            bFound = false;
             GoodsDetail detial;
 
             //2016.06.21
@@ -1068,7 +1068,7 @@ namespace FenteVia
                 detial = Goods.goodsList[j];
                 if (sBarCode.Equals(detial.barCode))
                 {
-                    flag2 = true;
+                    bFound = true;
                     iCount = GoodsCurrent.goodsCurrentList.Count;
                     for (i = 0; i < iCount; i++)
                     {
@@ -1076,11 +1076,11 @@ namespace FenteVia
                         if (sBarCode.Equals(curdetial.barCode))
                         {
                             GoodsCurrent.goodsCurrentList[i].sum += 1;
-                            flag = true;
+                            bInCurrent = true;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!bInCurrent)
                     {
                         // The same GoodsDetail object from Goods.goodsList is added to the current
                         // list, so later changes to sum are seen through both lists.
@@ -1101,7 +1101,7 @@ namespace FenteVia
                     break;
                 }
             }
-            return flag2;
+            return bFound;
         }
 
 
@@ -1202,22 +1202,22 @@ namespace FenteVia
             string elementName;
             int i;
             int iCount;
-            Button button1;
-            button1 = sender as Button;
+            Button btnAddSum;
+            btnAddSum = sender as Button;
             // The count box is found by swapping the button name's prefix, so the four prefixes
             // must match those used in AddDanPinCtl.
-            elementName = button1.Name.Replace("AddSum_", "Sum_");
-            TextBox textbox2 = GlobalValues.danPinWin.gridDanPin.FindName(elementName) as TextBox;
-            textbox2.Text = (int.Parse(textbox2.Text.Trim()) + 1).ToString();
+            elementName = btnAddSum.Name.Replace("AddSum_", "Sum_");
+            TextBox textsum = GlobalValues.danPinWin.gridDanPin.FindName(elementName) as TextBox;
+            textsum.Text = (int.Parse(textsum.Text.Trim()) + 1).ToString();
             tbCount.Text = (int.Parse(tbCount.Text.Trim()) + 1).ToString();
             Debug.WriteLine(elementName);
-            Debug.WriteLine(textbox2.Text);
+            Debug.WriteLine(textsum.Text);
 
             iCount = GoodsCurrent.goodsCurrentList.Count;
             for (i = 0; i < iCount; i++)
             {
                 GoodsDetail detial = GoodsCurrent.goodsCurrentList[i];
-                if (detial.barCode.Equals(button1.Name.Replace("AddSum_", "")))
+                if (detial.barCode.Equals(btnAddSum.Name.Replace("AddSum_", "")))
                 {
                     detial.sum = detial.sum + 1;
                     return;
@@ -1229,32 +1229,32 @@ namespace FenteVia
         //底层数据减1，同时主界面总数减1，金额-价格
         void btnDelSum_Click(object sender, EventArgs e)
         {
-            string sgoodsId;
+            string sBarCode;
             int i;
             int iCount;
             int sum;
             int iTotSum;
             GoodsDetail delgoodsDetail = new GoodsDetail();
-            Button button1 = sender as Button;
-            sgoodsId = button1.Name.Replace("DelSum_", "");
-            TextBox textbox1 = GlobalValues.danPinWin.gridDanPin.FindName("Sum_" + sgoodsId) as TextBox;
+            Button btnDelSum = sender as Button;
+            sBarCode = btnDelSum.Name.Replace("DelSum_", "");
+            TextBox textsum = GlobalValues.danPinWin.gridDanPin.FindName("Sum_" + sBarCode) as TextBox;
 
-            sum = int.Parse(textbox1.Text.Trim());
+            sum = int.Parse(textsum.Text.Trim());
             // A count already at zero is left alone, which stops the total from going below the
             // real count.
             if (sum > 0)
             {
-                textbox1.Text = (sum - 1).ToString();
+                textsum.Text = (sum - 1).ToString();
                 tbCount.Text = (int.Parse(tbCount.Text.Trim()) - 1).ToString();
-                Debug.WriteLine("Sum_" + sgoodsId);
-                Debug.WriteLine(textbox1.Text);
+                Debug.WriteLine("Sum_" + sBarCode);
+                Debug.WriteLine(textsum.Text);
 
                 iTotSum = 0;
                 iCount = GoodsCurrent.goodsCurrentList.Count;
                 for (i = 0; i < iCount; i++)
                 {
                     GoodsDetail detial = GoodsCurrent.goodsCurrentList[i];
-                    if (detial.barCode.Equals(button1.Name.Replace("DelSum_", "")))
+                    if (detial.barCode.Equals(btnDelSum.Name.Replace("DelSum_", "")))
                     {
                         detial.sum = detial.sum - 1;
 
@@ -1263,10 +1263,10 @@ namespace FenteVia
                             // Names are unregistered here, before the removal, because
                             // RefreshDanPinWin unregisters and rebuilds the rows of the items that
                             // remain.
-                            GlobalValues.danPinWin.gridDanPin.UnregisterName("Name_" + sgoodsId);
-                            GlobalValues.danPinWin.gridDanPin.UnregisterName("Sum_" + sgoodsId);
-                            GlobalValues.danPinWin.gridDanPin.UnregisterName("AddSum_" + sgoodsId);
-                            GlobalValues.danPinWin.gridDanPin.UnregisterName("DelSum_" + sgoodsId);
+                            GlobalValues.danPinWin.gridDanPin.UnregisterName("Name_" + sBarCode);
+                            GlobalValues.danPinWin.gridDanPin.UnregisterName("Sum_" + sBarCode);
+                            GlobalValues.danPinWin.gridDanPin.UnregisterName("AddSum_" + sBarCode);
+                            GlobalValues.danPinWin.gridDanPin.UnregisterName("DelSum_" + sBarCode);
                             delgoodsDetail = detial;
                         }
                     }
