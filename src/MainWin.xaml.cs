@@ -136,8 +136,8 @@ namespace FenteVia
             _notifyIcon.Visible = true;
             _notifyIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath);
 
-            System.Windows.Forms.MenuItem Open = new System.Windows.Forms.MenuItem("收银");
-            Open.Click += new EventHandler(Pay_Click);
+            System.Windows.Forms.MenuItem Pay = new System.Windows.Forms.MenuItem("收银");
+            Pay.Click += new EventHandler(Pay_Click);
             System.Windows.Forms.MenuItem Setting = new System.Windows.Forms.MenuItem("管理");
             Setting.Click += new EventHandler(Manager_Click);
 
@@ -147,11 +147,11 @@ namespace FenteVia
             System.Windows.Forms.MenuItem Open_Show = new System.Windows.Forms.MenuItem("显示");
             Open_Show.Click += new EventHandler(Open_Click);
 
-            System.Windows.Forms.MenuItem About = new System.Windows.Forms.MenuItem("隐藏");
-            About.Click += new EventHandler(Hide_Click);
+            System.Windows.Forms.MenuItem Minimize = new System.Windows.Forms.MenuItem("隐藏");
+            Minimize.Click += new EventHandler(Hide_Click);
 
-            System.Windows.Forms.MenuItem Home = new System.Windows.Forms.MenuItem("退出");
-            Home.Click += new EventHandler(Close_Click);
+            System.Windows.Forms.MenuItem Exit = new System.Windows.Forms.MenuItem("退出");
+            Exit.Click += new EventHandler(Close_Click);
 
             // isShowMain is only set in Init, which runs from Window_Loaded after this
             // constructor, so the menu is chosen from the setting Init reads it from.
@@ -160,7 +160,7 @@ namespace FenteVia
                 //设置托盘上下文菜单
                 _contextMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] 
             {
-                Open,Setting,Home
+                Pay,Setting,Exit
             });
             }
             else
@@ -168,7 +168,7 @@ namespace FenteVia
                 //设置托盘上下文菜单
                 _contextMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] 
             {
-                Open,Setting,Open_Show,About,Home
+                Pay,Setting,Open_Show,Minimize,Exit
             });
             }
 
