@@ -151,23 +151,23 @@ namespace FenteVia.cfg
             System.Console.WriteLine("initCfg");
 
             string result = dbmanage.SeclectDB_Param("appcfg");
-            Appcfg jObject;
+            Appcfg appcfg;
             if (!String.IsNullOrEmpty(result))
             {
-                jObject = JsonConvert.DeserializeObject<Appcfg>(result);
+                appcfg = JsonConvert.DeserializeObject<Appcfg>(result);
                 // A stored record with no version would make this Equals call throw.
-                if (jObject.version.Equals("1"))
+                if (appcfg.version.Equals("1"))
                 {
-                    jObject.version = "2";
-                    jObject.OrcConfig = InitOrc();
+                    appcfg.version = "2";
+                    appcfg.OrcConfig = InitOrc();
                 }
             }
             else
             {
-                jObject = new Appcfg();
+                appcfg = new Appcfg();
             }
 
-            string json = JsonConvert.SerializeObject(jObject);
+            string json = JsonConvert.SerializeObject(appcfg);
             JObject jObj = (JObject)JsonConvert.DeserializeObject(json);
             Writejson(jsonFilepath, jObj);
 
