@@ -14,8 +14,6 @@ namespace FenteVia.InsetPage
     public partial class ShiftWorkQuery : Page
     {
         private WpfMessageBox wpfMessageBox = new WpfMessageBox();
-        String selectShiftWork = "";    //当前详情订单
-        String selectShiftWorkMerna = "";//当前交班订单交易种类
         List<ShiftWorkItem> listShiftWork = new List<ShiftWorkItem>();//查询订单集合
         Frame frame;
         ShiftWorkPage shiftWorkPage;
