@@ -150,9 +150,6 @@ namespace FenteVia.InsetPage
             {
                 // With no saved events, the page still shows one default event, E0, so the "+"
                 // button for adding events is always present.
-                HtOneEvent oneHtEvent = new HtOneEvent();
-                HtOneAction oneHtAction = new HtOneAction();
-                oneHtEvent.actionList.Add(oneHtAction);
                 // Resets the counter so the first row is E0, which is the row that gets the "+"
                 // button instead of "-".
                 this.eventFlag = 0;
