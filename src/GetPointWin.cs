@@ -18,13 +18,13 @@ namespace FenteVia
         /// </summary>
         static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
 
-        System.Drawing.Point g;
+        System.Drawing.Point pickedPoint;
         private const int SWP_SHOWWINDOW = 0x0040;
 
         public GetPointWin()
         {
             InitializeComponent();
-            g = new System.Drawing.Point(0, 0);
+            pickedPoint = new System.Drawing.Point(0, 0);
             tbPoint.Text = "[坐标]";
         }
 
@@ -40,14 +40,14 @@ namespace FenteVia
             // The callback writes straight into this window's field and text block; it runs during
             // ShowDialog on the UI thread.
             RetPoinCallBack r = new RetPoinCallBack(this);
-            double dtemp = this.Width;
+            double dWidthTemp = this.Width;
             double dHeightTemp = this.Height;
             this.Width = 1;
             this.Height = 1;
             CopyScreenFormPoint cs = new CopyScreenFormPoint();
             cs.setPointCallBack(r);
             cs.ShowDialog();
-            this.Width = dtemp;
+            this.Width = dWidthTemp;
             this.Height = dHeightTemp;
             btnBeginGet.Content = "获取坐标";
             btnBeginGet.Foreground = new SolidColorBrush(Color.FromRgb(9, 141, 141));
@@ -58,10 +58,10 @@ namespace FenteVia
         /// </summary>
         private void tbOk_Click(object sender, RoutedEventArgs e)
         {
-            Tools.GlobalValues.zbTempX = g.X;
-            Tools.GlobalValues.zbTempY = g.Y;
+            Tools.GlobalValues.zbTempX = pickedPoint.X;
+            Tools.GlobalValues.zbTempY = pickedPoint.Y;
             
-            Console.WriteLine("getPoint X:" + g.X.ToString() + "Y:" + g.Y.ToString());
+            Console.WriteLine("getPoint X:" + pickedPoint.X.ToString() + "Y:" + pickedPoint.Y.ToString());
             Close();
         }
 
@@ -96,8 +96,8 @@ namespace FenteVia
             }
             public void retPoint(System.Drawing.Point p)
             {
-                gPointWin.g = p;
-                gPointWin.tbPoint.Text = "[" + gPointWin.g.X.ToString() + "," + gPointWin.g.Y.ToString() + "]";
+                gPointWin.pickedPoint = p;
+                gPointWin.tbPoint.Text = "[" + gPointWin.pickedPoint.X.ToString() + "," + gPointWin.pickedPoint.Y.ToString() + "]";
             }
         }
 
