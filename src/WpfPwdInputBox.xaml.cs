@@ -52,7 +52,7 @@ namespace FenteVia
 
             DialogResult = true;
 
-            GlobalValues.syglPwdInput = pbPwd.Password.ToString().Trim();
+            GlobalValues.syglPwdInput = pbPwd.Password.Trim();
             this.Close();
 
         }

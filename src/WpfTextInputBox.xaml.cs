@@ -56,7 +56,7 @@ namespace FenteVia
         {
             // Leading and trailing whitespace is removed: "  12 " becomes "12". Blank input
             // becomes "" and still counts as OK.
-            string sInput = tbAmount.Text.ToString().Trim();//去掉输入内容前后的空字符串
+            string sInput = tbAmount.Text.Trim();//去掉输入内容前后的空字符串
             DialogResult = true;
 
             GlobalValues.tempInput = sInput;
