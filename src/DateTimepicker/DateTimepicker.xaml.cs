@@ -72,8 +72,7 @@ namespace FenteVia.DateTimepicker
         private DateTime FirstDayOfMonth(DateTime datetime)
         {
             // Goes back Day − 1 days and keeps the time of day, so the 17th becomes the 1st.
-            DateTime firstDay = datetime.AddDays(1 - datetime.Day);
-            return firstDay;
+            return datetime.AddDays(1 - datetime.Day);
         }
 
         //获取本月最后一天
@@ -83,8 +82,7 @@ namespace FenteVia.DateTimepicker
             // Mar, then 29 Feb.
             DateTime firstDay = datetime.AddDays(1 - datetime.Day);
             firstDay = firstDay.AddMonths(1);
-            DateTime lastDay = firstDay.AddDays(-1);
-            return lastDay;
+            return firstDay.AddDays(-1);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
