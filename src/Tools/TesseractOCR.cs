@@ -311,8 +311,7 @@ namespace FenteVia.Tools
                 img = img.GetSubRect(rectangle);
             }
 
-            bmp = img.ToBitmap();
-            return bmp;
+            return img.ToBitmap();
 
         }
 
