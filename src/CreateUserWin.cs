@@ -44,8 +44,8 @@ namespace FenteVia
             // Both passwords are trimmed, so leading and trailing spaces never count towards the
             // 6-20 length or the stored value.
             String sTbName = tbname.Text.Trim();
-            String sTbPwd = tbpwd.Password.ToString().Trim();
-            String sTbPwd2 = tbpwdsecond.Password.ToString().Trim();
+            String sTbPwd = tbpwd.Password.Trim();
+            String sTbPwd2 = tbpwdsecond.Password.Trim();
 
             if (sTbName.Length<2 || sTbName.Length>20)
             {

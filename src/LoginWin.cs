@@ -70,7 +70,7 @@ namespace FenteVia
         private void ProcessOk()
         {
             String sTbName = tbname.Text.Trim();
-            String sTbPwd = tbpwd.Password.ToString().Trim();
+            String sTbPwd = tbpwd.Password.Trim();
 
             if (sTbName.Length < 2 || sTbName.Length > 20)
             {

@@ -220,7 +220,7 @@ namespace FenteVia.InsetPage
                             tActionType = Convert.ToString(cbActionType.SelectedValue).Trim();
 
                             tbActionValue = (this.EventListStackPanel.FindName("textBox_" + tActionFlag) as TextBox);
-                            tActionValue = tbActionValue.Text.ToString().Trim();
+                            tActionValue = tbActionValue.Text.Trim();
 
                             // A single action with an empty type or value stops the whole save.
                             // Nothing is written to the file or the database in that case.
@@ -283,8 +283,8 @@ namespace FenteVia.InsetPage
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("dev  ex:" + ex.Message.ToString());
-                ParentWindow.ShowHtMessage("保存失败[ " + ex.Message.ToString() + " ]");
+                Debug.WriteLine("dev  ex:" + ex.Message);
+                ParentWindow.ShowHtMessage("保存失败[ " + ex.Message + " ]");
             }
             finally
             {

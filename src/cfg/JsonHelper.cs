@@ -98,7 +98,7 @@ namespace FenteVia.cfg
                 }
                 catch (Exception ex)
                 {
-                    System.Console.WriteLine(ex.Message.ToString());
+                    System.Console.WriteLine(ex.Message);
                 }
             }
             else
@@ -136,7 +136,7 @@ namespace FenteVia.cfg
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine("Writejson err:" + ex.Message.ToString());
+                System.Console.WriteLine("Writejson err:" + ex.Message);
             }
         }
 
